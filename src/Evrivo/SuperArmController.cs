@@ -1,0 +1,69 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using DG.Tweening;
+
+namespace Evrivo
+{
+    public class SuperArmController : ArmController
+    {
+        /// <summary>
+        /// Both parameters are ignored; every arm aims at the same camera-relative point.
+        /// </summary>
+        public override void Shoot(Vector3 direction, int arm)
+        {
+            StartCoroutine(ShootRoutine());
+        }
+
+        private IEnumerator ShootRoutine()
+        {
+            // DOLookAt takes a world position, so this offset is used as a point measured from the
+            // world origin.
+            var dir = gameCamera.transform.forward*15f + gameCamera.transform.up * 5f;
+
+            for (int i=0; i<arms.Count; i++)
+            {
+                // Copied so each completion callback reads its own index rather than the loop
+                // variable.
+                int temp = i;
+                arms[i].root.DOLookAt(dir, 0.1f, AxisConstraint.None, gameCamera.transform.up).OnComplete(() =>
+                {
+                    arms[temp].animator.SetTrigger("Shot");
+
+                    // Runs for 1.7 seconds, matching the delay before the arm is returned below.
+                    arms[temp].root.DOPunchScale(new Vector3(1f, 1f, 3f), 1.7f, 0, 0f).SetEase(Ease.InOutQuad);
+
+                    StartCoroutine(DelayedAction.Call(1.7f, () =>
+                    {
+                        arms[temp].root.DOLocalRotate(Vector3.zero, 0.1f).SetEase(Ease.InOutQuad);
+                        arms[temp].root.DOLocalMove(arms[temp].ORIGIN_POS, 0.1f, false).SetEase(Ease.InOutQuad).OnComplete(() =>
+                        {
+                            // Called once per arm, so HideArms runs arms.Count times per shot.
+                            HideArms();
+                        });
+                    }));
+                });
+
+                // Random stagger so the arms do not all fire on the same frame.
+                yield return new WaitForSeconds(Random.Range(0.1f, 0.2f));
+            }
+        }
+
+        public override void ShowArms()
+        {
+            base.ShowArms();
+
+            StartCoroutine(ShowArmsRountine());
+        }
+
+        private IEnumerator ShowArmsRountine()
+        {
+            for (int i = 0; i < arms.Count; i++)
+            {
+                // Restarts Idle from its first frame; the stagger keeps the arms out of sync.
+                arms[i].animator.Play("Idle",0,0f);
+                yield return new WaitForSeconds(Random.Range(0.1f, 0.2f));
+            }
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using UnityEngine;
+
+[RequireComponent (typeof (SkinnedMeshRenderer))]
+public class ReverseNormals : MonoBehaviour {
+    public bool flipOnStart;
+    public void Start () {
+        if (flipOnStart)
+            Invert ();
+    }
+
+    [ContextMenu ("Invert")]
+    public void Invert () {
+        SkinnedMeshRenderer skinnedMeshRenderer = GetComponent (typeof (SkinnedMeshRenderer)) as SkinnedMeshRenderer;
+        if (skinnedMeshRenderer != null) {
+            Mesh mesh = skinnedMeshRenderer.sharedMesh;
+            Vector3 [] normals = mesh.normals;
+            for (int i = 0; i < normals.Length; i++)
+                normals [i] = -normals [i];
+            mesh.normals = normals;
+
+            for (int m = 0; m < mesh.subMeshCount; m++) {
+                int [] triangles = mesh.GetTriangles (m);
+                for (int i = 0; i < triangles.Length; i += 3) {
+                    int temp = triangles [i + 0];
+                    triangles [i + 0] = triangles [i + 1];
+                    triangles [i + 1] = temp;
+                }
+                mesh.SetTriangles (triangles, m);
+            }
+        }
+    }
+}
