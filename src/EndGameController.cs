@@ -3,7 +3,6 @@ using UnityEngine;
 using Sfs2X.Entities.Data;
 using Sfs2X.Entities.Variables;
 using Sfs2X.Core;
-using Sfs2X.Logging;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using Sfs2X.Requests;

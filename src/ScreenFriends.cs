@@ -6,7 +6,7 @@ using Facebook.Unity;
 using Sfs2X.Entities;
 using Sfs2X.Entities.Data;
 using Newtonsoft.Json;
-using Usuario;
+using static Usuario;
 using DG.Tweening;
 using Velvenia;
 

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using Sfs2X.Entities;
 using Sfs2X.Entities.Data;
 using Newtonsoft.Json;
-using Usuario;
+using static Usuario;
 using Sfs2X.Requests;
 
 /// <summary>

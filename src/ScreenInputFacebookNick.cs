@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Velvenia;
 using Newtonsoft.Json;
-using Usuario;
+using static Usuario;
 
 /// <summary>
 /// Nickname sign-up after social login. It needs the regulation toggle checked and a nickname that

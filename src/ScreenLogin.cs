@@ -1,13 +1,10 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Velvenia;
-using Usuario;
+using static Usuario;
 using Facebook.Unity;
 using DG.Tweening;
 using Newtonsoft.Json;
-using Sfs2X.Logging;
-using com.ootii.Messages;
-using MyBox;
 using Sfs2X.Util;
 
 /// <summary>

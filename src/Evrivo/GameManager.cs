@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Mosaic;
 using Sfs2X.Entities.Data;
 using Sfs2X.Entities.Variables;
 using DG.Tweening;

@@ -1,7 +1,6 @@
 using Sfs2X.Entities;
 using Sfs2X.Entities.Data;
 using Sfs2X.Entities.Variables;
-using Sfs2X.Logging;
 using Sfs2X.Util;
 using System;
 using System.Collections.Generic;

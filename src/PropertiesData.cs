@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class PropertiesData : ScriptableObject
+{
+    public string GAME_VERSION = VersionController.VERSION;
+}
