@@ -9,7 +9,7 @@ using UnityEngine.UI;
 
 public static class Prefabs
 {
-    public static readonly string[] Views = { "ScreenLoginMode", "ScreenLogin", "ScreenSignup", "ScreenSignupMode", "ScreenInputFacebookNick",
+    static readonly string[] Views = { "ScreenLoginMode", "ScreenLogin", "ScreenSignup", "ScreenSignupMode", "ScreenInputFacebookNick",
         "ScreenRegulation", "ScreenForgetPassword", "ScreenTutorial", "ScreenMainMenu", "ScreenSettings", "ScreenFriends", "ScreenSearchUser",
         "ScreenRanking", "ScreenRoom", "ScreenFriendsPlay", "ScreenSettingsGame", "PopupCanvas", "PopupMessage", "PopupInviteType", "WaitingCanvas",
         "SnippetFriend", "SnippetPlayerSearch", "SnippetPlayerRanking", "Foto" };
@@ -17,17 +17,16 @@ public static class Prefabs
     public static void Register()
     {
         foreach (var v in Views) Engine.RegisterResource(v, () => Build(v));
-        foreach (ItemType t in Enum.GetValues(typeof(ItemType))) Engine.RegisterResource("Items/" + t, () => Item(t));
+        foreach (ItemType t in Enum.GetValues(typeof(ItemType))) Engine.RegisterResource("Items/" + t, () => ItemPrefab(t));
         Engine.RegisterResource("PropertiesData", () => { var p = ScriptableObject.CreateInstance<PropertiesData>(); p.GAME_VERSION = VersionController.VERSION; return p; });
         Engine.RegisterResource("AudioMixer", () => new AudioMixer());
     }
 
     // ---- helpers shared with Scenes.cs ----
-    public static Transform Go(string name, Transform parent = null, bool active = true)
+    public static Transform Go(string name, Transform parent = null)
     {
         var go = new GameObject(name);
         if (parent != null) go.transform.SetParent(parent, false);
-        go.SetActive(active);
         return go.transform;
     }
 
@@ -73,12 +72,11 @@ public static class Prefabs
         return f;
     }
 
-    public static Toggle Tgl(Transform parent, string name, bool on)
+    public static Toggle Tgl(Transform parent, string name)
     {
         var img = Img(parent, name);
         var t = img.gameObject.AddComponent<Toggle>();
         t.image = img;
-        t.isOn = on;
         return t;
     }
 
@@ -143,7 +141,7 @@ public static class Prefabs
                     s.inputSignupEmail = Field(r, "Email");
                     s.inputSignupPassword = Field(r, "Password");
                     s.inputSignupPassword2 = Field(r, "Password2");
-                    s.toggleRegulation = Tgl(r, "Regulation", false);
+                    s.toggleRegulation = Tgl(r, "Regulation");
                     Btn(r, "ReadRegulation", s.OnClickRegulation, "REGULAMENTO");
                     Btn(r, "Signup", s.OnClickSignup, "CADASTRAR");
                     Btn(r, "Back", s.OnClickBack);
@@ -161,7 +159,7 @@ public static class Prefabs
                 {
                     var s = View<ScreenInputFacebookNick>(name, out r);
                     s.inputInsertNickname = Field(r, "Nickname");
-                    s.toggleRegulation = Tgl(r, "Regulation", false);
+                    s.toggleRegulation = Tgl(r, "Regulation");
                     Btn(r, "ReadRegulation", s.OnClickRegulation, "REGULAMENTO");
                     Btn(r, "Confirm", s.OnClickFacebook, "CONFIRMAR");
                     Btn(r, "Back", s.OnClickBack);
@@ -444,7 +442,7 @@ public static class Prefabs
 
     // An item: a pivot the game turns, with the Item and its collider at a distance the arms reach. The collider is
     // not a trigger (the fists' are), so two items that overlap don't collect each other.
-    static GameObject Item(ItemType t)
+    static GameObject ItemPrefab(ItemType t)
     {
         var pivot = Go(t.ToString());
         var it = Go("Item", pivot);
