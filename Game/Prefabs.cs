@@ -291,7 +291,6 @@ public static class Prefabs
                     s.inputFieldCode = Field(r, "Code");
                     s.inputFieldCode.onValueChanged.AddListener(s.RefreshBtInsert);
                     s.btInsertCode = Btn(r, "InsertCode", s.OnClickInsertCode, "INSERIR");
-                    s.btInsertCode.interactable = false;
                     Btn(r, "InfoCode", s.OnClickInfoCode, "?");
                     s.alphaPromoCode = Group(r, "AlphaPromoCode", 0f, false).gameObject;
                     s.panelPromoCode = Rt("PanelPromoCode", s.alphaPromoCode.transform);

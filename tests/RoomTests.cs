@@ -1,0 +1,258 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Evrivo;
+using Sfs2X.Entities.Data;
+using Sfs2X.Entities.Variables;
+using Sfs2X.Requests.Buddylist;
+using UnityEngine;
+using Xunit;
+using static Harness;
+
+public class RoomTests
+{
+    static EvrivoSFS Sfs => UnityEngine.Object.FindObjectOfType<EvrivoSFS>();
+    static ScreenRoom Room => UnityEngine.Object.FindObjectOfType<ScreenRoom>();
+    static string RoomName => Sfs.sfs.LastJoinedRoom.Name;
+
+    static void Until(Func<bool> condition, string what)
+    {
+        for (var t = 0f; t < 10f && !condition(); t += 0.1f) Engine.Wait(0.1f);
+        Assert.True(condition(), what + "\n" + Show());
+    }
+
+    // A phone past the intro, logged in and connected to the game server.
+    static void Phone(string nick, string password, bool servers = true)
+    {
+        Start(null, servers);
+        Until(() => !ScreenLoginMode.showAnim, "intro");
+        Login(nick, password);
+        Until(() => Sfs != null && Sfs.sfs != null && Sfs.sfs.MySelf != null, "game server login");
+        Engine.Wait(0.3f);
+    }
+
+    // TESTER01 (buddies TESTER02, tester05) makes a new room and is its owner.
+    static void Owner()
+    {
+        Phone("TESTER01", "TEST_PASSWORD_1");
+        Do("click ScreenMainMenu.OnClickCreatePrivateRoom");
+        Until(() => Room != null && Room.players[0].nameText.text == "TESTER01", "own room");
+    }
+
+    static ISFSObject Obj(string k, string v, string k2 = null, string v2 = null)
+    {
+        var o = new SFSObject();
+        o.PutUtfString(k, v);
+        if (k2 != null) o.PutUtfString(k2, v2);
+        return o;
+    }
+
+    static Bot Joins(string nick, string room = null)
+    {
+        var b = new Bot(nick);
+        b.Ext("joinPrivate", Obj("r", room ?? RoomName));
+        b.Until(() => Room.players.Any(p => p.nameText.text == nick));
+        return b;
+    }
+
+    // A bot online and free to play, as the game sets itself after the buddy list.
+    static Bot Free(string nick)
+    {
+        var b = new Bot(nick);
+        b.sfs.Send(new SetBuddyVariablesRequest(new List<BuddyVariable> { new SFSBuddyVariable("inGame", false) }));
+        Until(() => Sfs.BuddyList.Any(x => x.Name == nick && EvrivoSFS.GetVar(x, "inGame") is false), nick + " free to play");
+        return b;
+    }
+
+    static bool Waiting(int slot) => Room.players[slot].spinner.gameObject.activeSelf;
+    static bool Ready(int slot) => Room.players[slot].readyIcon.gameObject.activeSelf;
+
+    static void Popup(string message)
+    {
+        AssertShows("Message Text \"" + message);
+        Do("click PopupMessage.OnClickOk");
+        Engine.Wait(0.1f);
+    }
+
+    [Fact]
+    public void R1_LobbyShowsPlayersMarksHeroKickAndStartLoadsPlayEverywhere()
+    {
+        Owner();
+        try
+        {
+            Environment.SetEnvironmentVariable("GYROSCOPE", "0");
+            Do("click ScreenRoom.OnClickMaster");
+            Popup("Esse aparelho não possui giroscópio");
+        }
+        finally { Environment.SetEnvironmentVariable("GYROSCOPE", null); }
+        using var b2 = Joins("TESTER02");
+        using var b3 = Joins("tester05");
+        AssertShows("Start Button[OnClickStart]");
+        Assert.DoesNotContain("Ready Button", Show());
+        Assert.Contains("Amount Text \"<size=40>x</size>3\"", Show());
+        Assert.Equal(new[] { false, true, true, false }, Room.players.Select(p => p.btKick.gameObject.activeSelf));
+        b2.Ext("ready", null, true);
+        Until(() => Ready(1) && !Ready(0) && !Ready(2), "TESTER02's ready mark");
+        Do("click ScreenRoom.OnClickMaster");
+        AssertShows("TESTER01 É O HERÓI");
+        Assert.True(Room.players[0].masterIcon.gameObject.activeSelf);
+        Do("click SnippetRoomPlayer#3.OnClickKick");
+        b3.Until(() => b3.events.Contains("userExitRoom"));
+        Until(() => Room.players[2].isEmpty, "kicked slot emptied");
+        Do("click ScreenRoom.OnClickStart");
+        b2.Reply("start");
+        AssertShows("GameManager");
+    }
+
+    [Fact]
+    public void R1_PromoCodePanelAndInsertCodeBranches()
+    {
+        Phone("Convidado", "senha123");
+        while (Show().Contains("PopupMessage(")) Do("click PopupMessage.OnClickOk");
+        Do("click ScreenMainMenu.OnClickCreatePrivateRoom");
+        Until(() => Room != null && Room.players[0].nameText.text == "Convidado", "guest's room");
+        Do("type ScreenRoom.inputFieldCode BATATA10", "click ScreenRoom.OnClickInsertCode");
+        Popup("Você precisa ativar o seu cadastro");
+
+        Phone("TESTER01", "TEST_PASSWORD_1", false);
+        Do("click ScreenMainMenu.OnClickCreatePrivateRoom");
+        Until(() => Room != null, "room");
+        Do("click ScreenRoom.OnClickInfoCode");
+        AssertShows("INSIRA UM CÓDIGO PROMOCIONAL");
+        Do("click ScreenRoom.OnClickClosePromoCode");
+        Engine.Wait(0.4f);
+        Assert.DoesNotContain("PanelPromoCode", Show());
+        Do("click ScreenRoom.OnClickInsertCode");
+        Assert.Equal(Color.red, Room.inputFieldCode.image.color);
+        Assert.DoesNotContain("PopupMessage(", Show());
+        var output = Console.Out;
+        var log = new StringWriter();
+        Console.SetOut(log);
+        try
+        {
+            Do("type ScreenRoom.inputFieldCode BATATA10", "click ScreenRoom.OnClickInsertCode");
+            AssertShows("Title Text \"SUCESSO\"");
+            Popup("Código resgatado! Você ganhou 10 pontos.");
+            Do("click ScreenRoom.OnClickInsertCode");
+            AssertShows("Title Text \"ERRO\"");
+            Popup("Você já usou este código");
+        }
+        finally { Console.SetOut(output); }
+        Assert.Single(log.ToString().Split('\n'), l => l.StartsWith("[analytics] CodeUsed param=BATATA10"));
+    }
+
+    [Fact]
+    public void R2_InvitesFromTheEmptySlotOnlineAndOfflineAndJoinFromTheRoomScene()
+    {
+        Owner();
+        string mine = RoomName;
+        using var b2 = Free("TESTER02");
+        Do("click SnippetRoomPlayer#2.OnClickSlot");
+        AssertShows("Name Text \"tester05\"");
+        var list = Show();
+        Assert.True(list.IndexOf("\"TESTER02\"") < list.IndexOf("\"tester05\""), list);
+        Assert.Contains("Status Text \"OFFLINE\"", list.Substring(list.IndexOf("\"tester05\"")));
+        Do("click SnippetFriend.OnClickAdd", "click SnippetFriend#2.OnClickAdd", "click ScreenFriendsPlay.OnClickBack");
+        Assert.Equal(mine, b2.Reply("invite").GetUtfString("r"));
+        Until(() => Store.Invites.Any(i => i.idUserInvited == 105 && i.roomName == mine), "offline invite kept");
+        Assert.True(Waiting(1) && Waiting(2));
+        var no = new SFSObject();
+        no.PutUtfString("n", "TESTER01");
+        no.PutBool("a", false);
+        b2.Ext("answer", no);
+        Until(() => Waiting(1) && !Waiting(2), "refusal frees a waiting slot");
+        b2.Ext("joinPrivate", Obj("r", mine));
+        b2.Until(() => b2.events.Contains("roomJoin"));
+
+        // From the Room scene: an invite to another room, SIM, and there a guest's empty slot.
+        using var b3 = new Bot("TESTER03");
+        b3.Ext("createPrivate");
+        b3.Until(() => b3.events.Contains("roomJoin"));
+        b3.Ext("invite", Obj("n", "TESTER01", "r", b3.sfs.LastJoinedRoom.Name));
+        AssertShows("TESTER03 convidou você para uma partida");
+        Do("click PopupMessage.OnClickYes");
+        Until(() => Room != null && Room.players[0].nameText.text == "TESTER03" && Room.players[1].nameText.text == "TESTER01", "in TESTER03's room");
+        Do("click SnippetRoomPlayer#3.OnClickSlot");
+        Popup("Somente TESTER03 pode convidar amigos nessa partida.");
+        Assert.Contains("ScreenRoom", Show());
+
+        // tester05 signs in later: the kept invite is offered in the menu and SIM joins that room.
+        Phone("tester05", "TEST_PASSWORD_2", false);
+        AssertShows("TESTER01 convidou você para uma partida");
+        Do("click PopupMessage.OnClickYes");
+        Until(() => Room != null && Room.players[0].nameText.text == "TESTER02" && Room.players[1].nameText.text == "tester05", "in the kept invite's room");
+    }
+
+    [Fact]
+    public void R2_JoiningAFullPlayingOrVanishedRoomShowsItsErrorAndTheMenu()
+    {
+        Phone("TESTER01", "TEST_PASSWORD_1");
+        using var owner = new Bot("TESTER02");
+        owner.Ext("createPrivate");
+        owner.Until(() => owner.events.Contains("roomJoin"));
+        string room = owner.sfs.LastJoinedRoom.Name;
+        var bots = new[] { "TESTER03", "TESTER04", "tester06" }.Select(n => new Bot(n)).ToList();
+        foreach (var b in bots)
+        {
+            b.Ext("joinPrivate", Obj("r", room));
+            b.Until(() => b.events.Contains("roomJoin"));
+        }
+        void Invited(string to, string error)
+        {
+            owner.Ext("invite", Obj("n", "TESTER01", "r", to));
+            AssertShows("QUER JOGAR?");
+            Do("click PopupMessage.OnClickYes");
+            Popup(error);
+            AssertShows("ScreenMainMenu");
+        }
+        Invited(room, "A sala já está cheia");
+        bots[2].Ext("exitRoom");
+        owner.Ext("master", null, true);
+        owner.Ext("start", null, true);
+        owner.Reply("start");
+        Invited(room, "A sala já está em jogo");
+        Invited("Sala0", "A sala não existe mais");
+        bots.ForEach(b => b.Dispose());
+    }
+
+    [Fact]
+    public void R3_RoomSettingsTogglesQualityHowToPlayAndAbandon()
+    {
+        Owner();
+        Do("click ScreenRoom.OnClickSettings");
+        AssertShows("ScreenSettingsGame");
+        Assert.DoesNotContain("QualidadeCamera", Show());
+        Assert.DoesNotContain("RealidadeAumentada", Show());
+        Do("click ScreenSettingsGame.OnClickBack", "click ScreenRoom.OnClickMaster");
+        AssertShows("TESTER01 É O HERÓI");
+        Do("click ScreenRoom.OnClickSettings");
+        AssertShows("QualidadeCamera");
+        var s = UnityEngine.Object.FindObjectOfType<ScreenSettingsGame>();
+        Do("click ScreenSettingsGame.OnClickMusic", "click ScreenSettingsGame.OnClickSfx");
+        Assert.True(s.audioMixer.GetFloat("volumeBGM", out var bgm) && bgm == -80 && s.audioMixer.GetFloat("volumeSFX", out var sfx) && sfx == -80);
+        bool video = SmartFoxVideoChat.WC_VIDEO_ENABLED;
+        Do("click ScreenSettingsGame.OnClickAr");
+        Assert.Equal(!video, SmartFoxVideoChat.WC_VIDEO_ENABLED);
+        foreach (var (step, text, quality) in new[] { (0, "BAIXA", 40), (2, "ALTA", 80), (1, "MÉDIA", 60) })
+        {
+            Do("slide ScreenSettingsGame.cameraSlider " + step);
+            AssertShows("Quality Text \"" + text + "\"");
+            Assert.Equal(quality, SmartFoxVideoChat.WC_QUALITY);
+        }
+        Do("click ScreenSettingsGame.OnClickBack", "click ScreenRoom.OnClickSettings");
+        Engine.Wait(0.1f);
+        s = UnityEngine.Object.FindObjectOfType<ScreenSettingsGame>();
+        Assert.False(s.musicIsOn || s.sfxIsOn);
+        Assert.Equal(0f, PlayerPrefs.GetFloat("volumeBGM", 1f));
+        Do("click ScreenSettingsGame.OnClickMusic");
+        Assert.True(s.audioMixer.GetFloat("volumeBGM", out bgm) && bgm == 0);
+        Do("click ScreenSettingsGame.OnClickComoJogar");
+        AssertShows("ScreenTutorial");
+        Do("click ScreenTutorial.OnClickBack");
+        AssertShows("ScreenSettingsGame");
+        Do("click ScreenSettingsGame.OnClickAbandonarPartida");
+        AssertShows("ScreenMainMenu");
+        Assert.False(ScreenSettingsGame.settingsOn);
+    }
+}
