@@ -65,6 +65,25 @@ public class RoomTests
         return b;
     }
 
+    // Each slot as the phone shows it: the player's name, W waiting for an invite, - empty.
+    static string Slots => Room == null ? "" : string.Join(",", Room.players.Select(p => !p.isEmpty ? p.nameText.text : p.spinner.gameObject.activeSelf ? "W" : "-"));
+
+    static void InviteBoth()
+    {
+        Do("click SnippetRoomPlayer#4.OnClickSlot");
+        AssertShows("Name Text \"tester05\"");
+        Do("click SnippetFriend.OnClickAdd", "click SnippetFriend#2.OnClickAdd", "click ScreenFriendsPlay.OnClickBack");
+    }
+
+    static void Refuses(Bot b)
+    {
+        var no = Obj("n", "TESTER01");
+        no.PutBool("a", false);
+        b.Ext("answer", no);
+        b.Until(() => true);
+        Engine.Wait(0.3f);
+    }
+
     static bool Waiting(int slot) => Room.players[slot].spinner.gameObject.activeSelf;
     static bool Ready(int slot) => Room.players[slot].readyIcon.gameObject.activeSelf;
 
@@ -100,7 +119,11 @@ public class RoomTests
         Do("click SnippetRoomPlayer#3.OnClickKick");
         b3.Until(() => b3.events.Contains("userExitRoom"));
         Until(() => Room.players[2].isEmpty, "kicked slot emptied");
+        b2.Ext("ready", null, true);
+        Until(() => !Ready(1), "TESTER02 not ready any more");
         Do("click ScreenRoom.OnClickStart");
+        AssertShows("Nem todos os jogadores marcaram que estão prontos");
+        Do("click PopupMessage.OnClickYes");
         b2.Reply("start");
         AssertShows("GameManager");
     }
@@ -157,10 +180,7 @@ public class RoomTests
         Assert.Equal(mine, b2.Reply("invite").GetUtfString("r"));
         Until(() => Store.Invites.Any(i => i.idUserInvited == 105 && i.roomName == mine), "offline invite kept");
         Assert.True(Waiting(1) && Waiting(2));
-        var no = new SFSObject();
-        no.PutUtfString("n", "TESTER01");
-        no.PutBool("a", false);
-        b2.Ext("answer", no);
+        Refuses(b2);
         Until(() => Waiting(1) && !Waiting(2), "refusal frees a waiting slot");
         b2.Ext("joinPrivate", Obj("r", mine));
         b2.Until(() => b2.events.Contains("roomJoin"));
@@ -254,5 +274,94 @@ public class RoomTests
         Do("click ScreenSettingsGame.OnClickAbandonarPartida");
         AssertShows("ScreenMainMenu");
         Assert.False(ScreenSettingsGame.settingsOn);
+    }
+
+    [Fact]
+    public void Rules_SlotsFillWithPlayersInOrderThenWaitingSlotsForPendingInvites()
+    {
+        Owner();
+        using var b2 = Free("TESTER02");
+        using var b5 = Free("tester05");
+        InviteBoth();
+        Until(() => Slots == "TESTER01,W,W,-", "two invites wait");
+        using var b3 = Joins("TESTER03");
+        Until(() => Slots == "TESTER01,TESTER03,W,W", "a player before the waiting slots");
+        using var b4 = Joins("TESTER04");
+        Until(() => Slots == "TESTER01,TESTER03,TESTER04,W", "waiting slots only where room is left");
+        b3.Ext("exitRoom");
+        Until(() => Slots == "TESTER01,TESTER04,W,W", "a player left: the invites wait again");
+    }
+
+    [Fact]
+    public void Rules_ARefusalFreesTheLastWaitingSlotOnlyWhenNoOtherInviteNeedsIt()
+    {
+        Owner();
+        using var b3 = Joins("TESTER03");
+        using var b4 = Joins("TESTER04");
+        using var b2 = Free("TESTER02");
+        using var b5 = Free("tester05");
+        InviteBoth();
+        Until(() => Slots == "TESTER01,TESTER03,TESTER04,W", "one slot for two invites");
+        Refuses(b2);
+        Assert.Equal("TESTER01,TESTER03,TESTER04,W", Slots);
+        Refuses(b5);
+        Until(() => Slots == "TESTER01,TESTER03,TESTER04,-", "the last refusal frees the slot");
+        Refuses(b5);
+        Assert.Equal("TESTER01,TESTER03,TESTER04,-", Slots);
+    }
+
+    [Fact]
+    public void Rules_ReadyMarksFollowTheRoomsListOnEveryPhone()
+    {
+        Phone("TESTER01", "TEST_PASSWORD_1");
+        using var b2 = new Bot("TESTER02");
+        b2.Ext("createPrivate");
+        b2.Until(() => b2.events.Contains("roomJoin"));
+        b2.Ext("ready", null, true);
+        b2.Ext("invite", Obj("n", "TESTER01", "r", b2.sfs.LastJoinedRoom.Name));
+        AssertShows("QUER JOGAR?");
+        Do("click PopupMessage.OnClickYes");
+        Until(() => Slots == "TESTER02,TESTER01,-,-" && Ready(0) && !Ready(1), "the owner's mark read on joining");
+        Assert.Contains("Ready Button[OnClickReady]", Show());
+        Assert.DoesNotContain("Start Button", Show());
+        Do("click ScreenRoom.OnClickReady");
+        AssertShows("ESPERANDO OS AMIGOS");
+        Until(() => Ready(1), "own mark");
+        ISFSArray Marks() => b2.sfs.LastJoinedRoom.GetVariable("ready").GetSFSArrayValue();
+        b2.Until(() => Enumerable.Range(0, Marks().Count).Any(i => Marks().GetUtfString(i) == "TESTER01"));
+        using var b3 = Joins("TESTER03");
+        Assert.True(Ready(0) && Ready(1) && !Ready(2));
+        b2.Ext("exitRoom");
+        Until(() => Slots == "TESTER01,TESTER03,-,-" && Ready(0) && !Ready(1), "marks follow the names");
+        Do("click ScreenRoom.OnClickReady");
+        AssertShows("PRONTO PARA JOGAR");
+        Until(() => !Ready(0), "own mark off");
+    }
+
+    [Fact]
+    public void Rules_StartChecksPlayersThenHeroThenReadyOthers()
+    {
+        Owner();
+        Do("click ScreenRoom.OnClickStart");
+        Popup("É preciso ter no mínimo 2 jogadores pra começar a partida");
+        using var b2 = Joins("TESTER02");
+        Do("click ScreenRoom.OnClickStart");
+        Popup("Ainda não há nenhum herói na partida");
+        b2.Ext("master", null, true);
+        AssertShows("TESTER02 É O HERÓI");
+        using var b3 = Joins("TESTER03");
+        b3.Ext("ready", null, true);
+        Until(() => Ready(2), "TESTER03 ready");
+        Do("click ScreenRoom.OnClickStart");
+        AssertShows("Nem todos os jogadores marcaram");
+        Do("click PopupMessage.OnClickNo");
+        Engine.Wait(0.5f);
+        Assert.DoesNotContain(b2.replies, r => r.Key == "start");
+        Assert.Contains("ScreenRoom", Show());
+        b2.Ext("ready", null, true);
+        Until(() => Ready(1), "TESTER02 ready");
+        Do("click ScreenRoom.OnClickStart");
+        b2.Reply("start");
+        AssertShows("GameManager");
     }
 }
