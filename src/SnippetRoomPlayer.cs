@@ -97,6 +97,7 @@ public class SnippetRoomPlayer : MonoBehaviour
         spinner.gameObject.SetActive(false);
         
         isEmpty = true;
+        isWaiting = false;
     }
 
     public void SetReady(bool isReady)

@@ -290,6 +290,12 @@ public class RoomTests
         Until(() => Slots == "TESTER01,TESTER03,TESTER04,W", "waiting slots only where room is left");
         b3.Ext("exitRoom");
         Until(() => Slots == "TESTER01,TESTER04,W,W", "a player left: the invites wait again");
+        b4.Ext("exitRoom");
+        Until(() => Slots == "TESTER01,W,W,-", "both left");
+        Do("click SnippetRoomPlayer#4.OnClickSlot");
+        AssertShows("Name Text \"tester05\"");
+        Do("click SnippetFriend.OnClickAdd", "click ScreenFriendsPlay.OnClickBack");
+        Assert.Equal("TESTER01,W,W,W", Slots);
     }
 
     [Fact]
