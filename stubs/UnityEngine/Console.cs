@@ -110,6 +110,7 @@ namespace UnityEngine
             {
                 var b = wired.FirstOrDefault(x => x.enabled && x.IsInteractable());
                 if (b is null) return "error: the button for " + spec + " is disabled";
+                if (Covered(b)) return "error: the button for " + spec + " is covered";
                 b.onClick.Invoke();
                 return "";
             }
@@ -142,7 +143,23 @@ namespace UnityEngine
             var x = v as T ?? (v as Component)?.GetComponent<T>() ?? (v as GameObject)?.GetComponent<T>();
             if (x == null || !x.isActiveAndEnabled) throw new Exception(spec + " is not on screen");
             if (!x.IsInteractable()) throw new Exception(spec + " is disabled");
+            if (Covered(x)) throw new Exception(spec + " is covered");
             return x;
+        }
+
+        // A raycast-blocking overlay (an active CanvasGroup that blocks raycasts and holds no control) drawn after c under
+        // its canvas, neither its ancestor nor inside it, takes the touches meant for c.
+        static bool Covered(Component c)
+        {
+            var past = false;
+            bool Walk(Transform t)
+            {
+                if (!t.go.self) return false;
+                if (t == c.transform) { past = true; return false; }
+                if (past && t.go.GetComponent<CanvasGroup>() is CanvasGroup g && g.enabled && g.blocksRaycasts && t.go.GetComponentInChildren<Selectable>() == null) return true;
+                return t.kids.ToArray().Any(Walk);
+            }
+            return Walk(c.transform.root);
         }
 
         static Vector3 Spot(string name)

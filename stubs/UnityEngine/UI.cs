@@ -14,7 +14,7 @@ namespace UnityEngine
     public class CanvasGroup : Behaviour
     {
         public float alpha = 1f;
-        public bool interactable = true;
+        public bool interactable = true, blocksRaycasts = true;
     }
 
     public class Canvas : Behaviour
