@@ -70,6 +70,6 @@ public class ScreenLoginMode : MonoBehaviour {
 
     public void OnClickSignup() {
         AudioManager.PlayClick();
-        LoginController.Instance.ChangeScreen("ScreenSignup", true);
+        LoginController.Instance.ChangeScreen("ScreenSignupMode", true);
     }
 }

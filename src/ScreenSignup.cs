@@ -96,7 +96,7 @@ public class ScreenSignup : MonoBehaviour
 
             if (inputSignupPassword.text != inputSignupPassword2.text)
             {
-                errorMessage = "- SENHAS NÃO CONFEREM\n";
+                errorMessage += "- SENHAS NÃO CONFEREM\n";
                 inputSignupPassword.image.HighlightError();
                 inputSignupPassword2.image.HighlightError();
             }
