@@ -35,18 +35,20 @@ public static class Harness
         Store.Load(Path.Combine(AppContext.BaseDirectory, "seed.json"));
     }
 
-    // A fresh phone: its own device folder, the given Facebook account, the Login scene loaded.
-    public static void Start(string fbAccount = null, bool servers = true)
+    // A fresh phone: its own device folder (or `data`, the folder of a phone started again), the given Facebook account
+    // signed out, the Login scene loaded; `intro` false: the start screen shows as when it is shown again.
+    public static void Start(string fbAccount = null, bool servers = true, string data = null, bool intro = true)
     {
         if (servers) Servers();
-        Environment.SetEnvironmentVariable("GAME_DATA", Directory.CreateTempSubdirectory("game").FullName);
+        Environment.SetEnvironmentVariable("GAME_DATA", data ?? Directory.CreateTempSubdirectory("game").FullName);
         Environment.SetEnvironmentVariable("FB_ACCOUNT", fbAccount);
+        Facebook.Unity.FB.LogOut();
         Program.Register();
         Engine.Reset();
         foreach (var f in typeof(Globals).GetFields())
             f.SetValue(null, f.FieldType == typeof(string) ? string.Empty : f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
         Globals.roomUsersNames = new List<string>();
-        ScreenLoginMode.showAnim = true;
+        ScreenLoginMode.showAnim = intro;
         ScreenMainMenu.IsAbandon = false;
         Evrivo.ScreenSettingsGame.settingsOn = false;
         VersionController.versionConfig = null;
@@ -79,9 +81,10 @@ public static class Harness
 
     public static void AssertShows(string text, float seconds = 10f) => Assert.True(WaitFor(text, seconds), "not on screen: " + text + "\n" + Show());
 
+    // Waits for the start screen's intro to let clicks through.
     public static void Login(string nick, string password)
     {
-        Do("click ScreenLoginMode.OnClickLoginEmail");
+        for (var t = 0f; Engine.Command("click ScreenLoginMode.OnClickLoginEmail").StartsWith("error") && t < 5f; t += 0.2f) Engine.Wait(0.2f);
         Engine.Wait(0.2f);
         Do("type ScreenLogin.inputLoginNickname " + nick, "type ScreenLogin.inputLoginPassword " + password, "click ScreenLogin.OnClickLogin");
         AssertShows("ScreenMainMenu");
