@@ -22,11 +22,10 @@ public class RoomTests
         Assert.True(condition(), what + "\n" + Show());
     }
 
-    // A phone past the intro, logged in and connected to the game server.
+    // A phone logged in and connected to the game server.
     static void Phone(string nick, string password, bool servers = true)
     {
-        Start(null, servers);
-        Until(() => !ScreenLoginMode.showAnim, "intro");
+        Start(null, servers, intro: false);
         Login(nick, password);
         Until(() => Sfs != null && Sfs.sfs != null && Sfs.sfs.MySelf != null, "game server login");
         Engine.Wait(0.3f);
