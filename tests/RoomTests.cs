@@ -47,12 +47,29 @@ public class RoomTests
         return o;
     }
 
-    static Bot Joins(string nick, string room = null)
+    static Bot Joins(string nick)
     {
         var b = new Bot(nick);
-        b.Ext("joinPrivate", Obj("r", room ?? RoomName));
+        b.Ext("joinPrivate", Obj("r", RoomName));
         b.Until(() => Room.players.Any(p => p.nameText.text == nick));
         return b;
+    }
+
+    // A bot in a room of its own, as its owner.
+    static Bot Host(string nick)
+    {
+        var b = new Bot(nick);
+        b.Ext("createPrivate");
+        b.Until(() => b.events.Contains("roomJoin"));
+        return b;
+    }
+
+    // The bot invites this phone to a room, and the phone answers SIM.
+    static void Accepts(Bot b, string room = null)
+    {
+        b.Ext("invite", Obj("n", "TESTER01", "r", room ?? b.sfs.LastJoinedRoom.Name));
+        AssertShows(b.sfs.MySelf.Name + " convidou você para uma partida");
+        Do("click PopupMessage.OnClickYes");
     }
 
     // A bot online and free to play, as the game sets itself after the buddy list.
@@ -79,11 +96,9 @@ public class RoomTests
         var no = Obj("n", "TESTER01");
         no.PutBool("a", false);
         b.Ext("answer", no);
-        b.Until(() => true);
         Engine.Wait(0.3f);
     }
 
-    static bool Waiting(int slot) => Room.players[slot].spinner.gameObject.activeSelf;
     static bool Ready(int slot) => Room.players[slot].readyIcon.gameObject.activeSelf;
 
     static void Popup(string message)
@@ -178,19 +193,15 @@ public class RoomTests
         Do("click SnippetFriend.OnClickAdd", "click SnippetFriend#2.OnClickAdd", "click ScreenFriendsPlay.OnClickBack");
         Assert.Equal(mine, b2.Reply("invite").GetUtfString("r"));
         Until(() => Store.Invites.Any(i => i.idUserInvited == 105 && i.roomName == mine), "offline invite kept");
-        Assert.True(Waiting(1) && Waiting(2));
+        Assert.Equal("TESTER01,W,W,-", Slots);
         Refuses(b2);
-        Until(() => Waiting(1) && !Waiting(2), "refusal frees a waiting slot");
+        Until(() => Slots == "TESTER01,W,-,-", "refusal frees a waiting slot");
         b2.Ext("joinPrivate", Obj("r", mine));
         b2.Until(() => b2.events.Contains("roomJoin"));
 
-        // From the Room scene: an invite to another room, SIM, and there a guest's empty slot.
-        using var b3 = new Bot("TESTER03");
-        b3.Ext("createPrivate");
-        b3.Until(() => b3.events.Contains("roomJoin"));
-        b3.Ext("invite", Obj("n", "TESTER01", "r", b3.sfs.LastJoinedRoom.Name));
-        AssertShows("TESTER03 convidou você para uma partida");
-        Do("click PopupMessage.OnClickYes");
+        // From the Room scene: an invite to another room, SIM, and there an empty slot of a room not its own.
+        using var b3 = Host("TESTER03");
+        Accepts(b3);
         Until(() => Room != null && Room.players[0].nameText.text == "TESTER03" && Room.players[1].nameText.text == "TESTER01", "in TESTER03's room");
         Do("click SnippetRoomPlayer#3.OnClickSlot");
         Popup("Somente TESTER03 pode convidar amigos nessa partida.");
@@ -207,9 +218,7 @@ public class RoomTests
     public void R2_JoiningAFullPlayingOrVanishedRoomShowsItsErrorAndTheMenu()
     {
         Phone("TESTER01", "TEST_PASSWORD_1");
-        using var owner = new Bot("TESTER02");
-        owner.Ext("createPrivate");
-        owner.Until(() => owner.events.Contains("roomJoin"));
+        using var owner = Host("TESTER02");
         string room = owner.sfs.LastJoinedRoom.Name;
         var bots = new[] { "TESTER03", "TESTER04", "tester06" }.Select(n => new Bot(n)).ToList();
         foreach (var b in bots)
@@ -219,9 +228,7 @@ public class RoomTests
         }
         void Invited(string to, string error)
         {
-            owner.Ext("invite", Obj("n", "TESTER01", "r", to));
-            AssertShows("QUER JOGAR?");
-            Do("click PopupMessage.OnClickYes");
+            Accepts(owner, to);
             Popup(error);
             AssertShows("ScreenMainMenu");
         }
@@ -319,13 +326,9 @@ public class RoomTests
     public void Rules_ReadyMarksFollowTheRoomsListOnEveryPhone()
     {
         Phone("TESTER01", "TEST_PASSWORD_1");
-        using var b2 = new Bot("TESTER02");
-        b2.Ext("createPrivate");
-        b2.Until(() => b2.events.Contains("roomJoin"));
+        using var b2 = Host("TESTER02");
         b2.Ext("ready", null, true);
-        b2.Ext("invite", Obj("n", "TESTER01", "r", b2.sfs.LastJoinedRoom.Name));
-        AssertShows("QUER JOGAR?");
-        Do("click PopupMessage.OnClickYes");
+        Accepts(b2);
         Until(() => Slots == "TESTER02,TESTER01,-,-" && Ready(0) && !Ready(1), "the owner's mark read on joining");
         Assert.Contains("Ready Button[OnClickReady]", Show());
         Assert.DoesNotContain("Start Button", Show());
