@@ -29,6 +29,7 @@ public class EndGameTests : IDisposable
         Start();
         Login(nick, password);
         var bot = new Bot(botNick);
+        bot.Until(() => UnityEngine.Object.FindObjectOfType<EvrivoSFS>()?.sfs?.MySelf != null);
         if (owner)
         {
             Do("click ScreenMainMenu.OnClickCreatePrivateRoom");
@@ -54,6 +55,7 @@ public class EndGameTests : IDisposable
             bot.Ext("start", null, true);
         }
         AssertShows("GameManager");
+        Engine.Wait(0.2f);
         return bot;
     }
 
@@ -67,7 +69,7 @@ public class EndGameTests : IDisposable
         var camera = typeof(WebCamService).GetField("webCamTexture", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
         Assert.True(((WebCamTexture)camera.GetValue(null)).isPlaying);
         Console.SetOut(log);
-        try { AssertShows("EndGameController"); Engine.Wait(1f); }
+        try { AssertShows(" <size=60>pontos"); Engine.Wait(1f); }
         finally { Console.SetOut(stdout); }
         var s = Show();
         Assert.Contains("Score Text \"0 <size=60>pontos</size>\"", s);
@@ -80,5 +82,67 @@ public class EndGameTests : IDisposable
         Do("click EndGameController.OnClickFilterFriends");
         AssertShows("FriendsOn Button");
         Assert.Contains("Position Text \"1º\"", Show());
+    }
+
+    [Fact]
+    public void E2_OwnerPlaysAgainWithThePlayersInvitedThenQuitsToTheMenu()
+    {
+        using var bot = Match("TESTER01", "TEST_PASSWORD_1", true);
+        AssertShows(" <size=60>pontos");
+        var old = Sfs.LastJoinedRoom.Name;
+        Do("click EndGameController.OnClickPlayAgain");
+        AssertShows("ScreenRoom");
+        var room = bot.Reply("invite").GetUtfString("r");
+        Assert.Equal(Sfs.LastJoinedRoom.Name, room);
+        Assert.NotEqual(old, room);
+        Assert.Single(Sfs.JoinedRooms);
+        bot.Ext("joinPrivate", Obj("r", room));
+        AssertShows("Name Text \"TESTER02\"");
+        bot.Ext("ready", null, true);
+        Do("click ScreenRoom.OnClickMaster");
+        AssertShows("TESTER01 É O HERÓI");
+        Do("click ScreenRoom.OnClickStart");
+        AssertShows("GameManager");
+        AssertShows(" <size=60>pontos");
+        Do("click EndGameController.OnClickQuit");
+        AssertShows("ScreenMainMenu");
+        bot.Until(() => bot.events.Count(e => e == "userExitRoom") >= 2);
+        Assert.Empty(Sfs.JoinedRooms);
+    }
+
+    // The others' results: their own row in each ranking (a guest's hidden, with the activation e-mail offer),
+    // no photos taken: the list hidden; only quit, back to the Menu.
+    [Fact]
+    public void EndGame_OthersSeeTheirRankingOrGuestOfferAndOnlyQuit()
+    {
+        using (var bot = Match("tester05", "TEST_PASSWORD_2", false, "TESTER01"))
+        {
+            AssertShows(" <size=60>pontos");
+            Engine.Wait(0.5f);
+            var s = Show();
+            Assert.DoesNotContain("Photos", s);
+            Assert.DoesNotContain("PlayAgain", s);
+            Assert.Contains("QuitSlave", s);
+            Assert.Contains("Position Text \"4º\"", s);
+            Do("click EndGameController.OnClickFilterFriends");
+            AssertShows("Position Text \"2º\"");
+            Do("click EndGameController.OnClickYourself");
+            Assert.DoesNotContain("PopupMessage", Show());
+            bot.events.Clear();
+            Do("click EndGameController.OnClickQuit");
+            AssertShows("ScreenMainMenu");
+            bot.Until(() => bot.events.Contains("userExitRoom"));
+        }
+        using (var bot = Match("Convidado", "senha123", false, "TESTER01"))
+        {
+            AssertShows("GuestPlayer Text");
+            var s = Show();
+            Assert.Contains("Name Text \"Convidado\"", s);
+            Assert.DoesNotContain("Position Text", s);
+            Do("click EndGameController.OnClickYourself");
+            AssertShows("DESEJA REENVIAR O E-MAIL");
+            Do("click PopupMessage.OnClickYes");
+            AssertShows("O e-mail foi reenviado.");
+        }
     }
 }
