@@ -47,6 +47,12 @@ public static class Prefabs
         return i;
     }
 
+    public static Image Spin(Image i)
+    {
+        i.gameObject.AddComponent<SpinnerRotation>().rect = i.rectTransform;
+        return i;
+    }
+
     public static Text Txt(Transform parent, string name, string text = "", bool active = true)
     {
         var t = Ui<Text>(parent, name, active);
@@ -336,8 +342,7 @@ public static class Prefabs
                 {
                     r = Ui<Canvas>(null, name).transform;
                     Img(r, "Backdrop").color = new Color(0f, 0f, 0f, 0.7f);
-                    var spin = Img(r, "Spinner").gameObject.AddComponent<SpinnerRotation>();
-                    spin.rect = (RectTransform)spin.transform;
+                    Spin(Img(r, "Spinner"));
                     Txt(r, "Message");
                     return r.gameObject;
                 }
@@ -351,7 +356,7 @@ public static class Prefabs
                     s.buttonOk = Btn(r, "Ok", s.OnClickOk, "OK");
                     s.buttonCancel = Btn(r, "Cancel", s.OnClickCancel, "X");
                     s.buttonAdd = Btn(r, "Add", s.OnClickAdd, "+");
-                    s.miniWaiting = Img(r, "MiniWaiting", 1f, false).gameObject;
+                    s.miniWaiting = Spin(Img(r, "MiniWaiting", 1f, false)).gameObject;
                     return r.gameObject;
                 }
             case "SnippetPlayerSearch":
@@ -361,7 +366,7 @@ public static class Prefabs
                     s.imageAvatar = Img(r, "Avatar");
                     s.textName = Txt(r, "Name");
                     s.buttonAdd = Btn(r, "Add", s.OnClickAdd, "+");
-                    s.miniWaiting = Img(r, "MiniWaiting", 1f, false).gameObject;
+                    s.miniWaiting = Spin(Img(r, "MiniWaiting", 1f, false)).gameObject;
                     return r.gameObject;
                 }
             case "SnippetPlayerRanking":
@@ -396,7 +401,7 @@ public static class Prefabs
         s.background = Img(r, "Background").gameObject;
         s.backgroundEmpty = Img(r, "BackgroundEmpty").gameObject;
         s.bonecoEmpty = Img(s.backgroundEmpty.transform, "BonecoEmpty");
-        s.spinner = Img(s.backgroundEmpty.transform, "Spinner", 1f, false);
+        s.spinner = Spin(Img(s.backgroundEmpty.transform, "Spinner", 1f, false));
         s.avatarImage = Img(Rt("AvatarFrame", r), "Avatar");
         s.avatarBorder = Img(r, "AvatarBorder");
         s.bonecoImage = Img(r, "Boneco", 1f, false);

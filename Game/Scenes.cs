@@ -201,7 +201,7 @@ public static class Scenes
         var l = e.verticalLayout.transform;
         e.scoreText = Txt(l, "Score");
         e.content = Rt("Content", Rt("Viewport", Rt("ScrollView", Rt("Photos", l))));
-        e.miniWaiting = Img(l, "MiniWaiting").gameObject;
+        e.miniWaiting = Spin(Img(l, "MiniWaiting")).gameObject;
         e.fotoPrefab = Resources.Load<GameObject>("Foto");
         e.btGeneralOn = Btn(l, "GeneralOn", null, "GERAL");
         e.btGeneralOff = Btn(l, "GeneralOff", e.OnClickGeneral, "GERAL");
