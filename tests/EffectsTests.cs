@@ -6,7 +6,6 @@ using System.Net.Sockets;
 using System.Text;
 using Evrivo;
 using UnityEngine;
-using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
 using Xunit;
 using static Harness;
@@ -30,10 +29,15 @@ public class EffectsTests : IDisposable
         udp.Send(msg, msg.Length, new IPEndPoint(IPAddress.Loopback, discovery.broadcastPort));
         Engine.Wait(0.3f);
         Assert.Equal(new[] { "1 Sala7", "2 Sala7 127.0.0.1" }, got);
+        // A broadcast on the LAN, sent again while none arrives (UDP may drop it), as the discovery server does.
         msg = Encoding.UTF8.GetBytes("Sala8");
-        udp.Send(msg, msg.Length, new IPEndPoint(IPAddress.Broadcast, discovery.broadcastPort));
-        Engine.Wait(0.3f);
-        Assert.Equal(2, got.Count(g => g.Contains("Sala8")));
+        for (int i = 0; i < 10 && got.Count < 4; i++)
+        {
+            udp.Send(msg, msg.Length, new IPEndPoint(IPAddress.Broadcast, discovery.broadcastPort));
+            Engine.Wait(0.2f);
+        }
+        Assert.Equal("1 Sala8", got[2]);
+        Assert.StartsWith("2 Sala8 ", got[3]);
     }
 
     [Fact]
