@@ -73,7 +73,7 @@ public class EndGameTests : IDisposable
         finally { Console.SetOut(stdout); }
         var s = Show();
         Assert.Contains("Score Text \"0 <size=60>pontos</size>\"", s);
-        Assert.Contains("[analytics] MatchFinished", log.ToString());
+        Assert.Contains("[analytics] MatchFinished param=0", log.ToString());
         Assert.Contains("Foto(Clone)", s);
         Assert.Contains("Position Text \"1º\"", s);
         Assert.Contains("Points Text \"1200 PONTOS\"", s);
