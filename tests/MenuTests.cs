@@ -34,7 +34,7 @@ public class MenuTests
         bot.Ext("add", o);
     }
 
-    static string Section(string name) => Regex.Match(Show(), "\n( *)" + name + "\n(.*?)(?=\n\\1\\S|$)", RegexOptions.Singleline).Value;
+    static string[] Snippets() => UnityEngine.Object.FindObjectsOfType<SnippetFriend>().Select(f => f.transform.parent.name + ":" + f.textName.text + ":" + f.textStatus.text).ToArray();
 
     [Fact]
     public void M1_MainMenuConnectsBadgesAndOffersOfflineInvitesNewestFirst()
@@ -146,7 +146,7 @@ public class MenuTests
         using var asker = new Bot("TESTER03");
         Add(asker, "TESTER01");
         AssertShows("TESTER03 quer ser seu amigo. Aceita?");
-        Assert.Contains("TESTER03", Section("Pending"));
+        Assert.Contains("Pending:TESTER03:", Snippets());
         Do("click PopupMessage.OnClickYes");
         AssertShows("AMIGOS: 2/3");
         Assert.DoesNotContain("Pending", Show());
@@ -253,5 +253,115 @@ public class MenuTests
             Until(() => Sfs != null && Sfs.IsConnected && Sfs.BuddyList.Count == 2);
         }
         finally { if (!up) GameServer.Start(GamePort); }
+    }
+
+    [Fact]
+    public void FriendLists_EachPlayerInOneListInOrderWithCounts()
+    {
+        Start("fb1001");
+        lock (Store.Sync)
+        {
+            Store.ByNickname("AnaSouza").Buddies.AddRange(new[] { 102, 105 });
+            Store.ByNickname("TESTER02").Buddies.Add(111);
+            Store.ByNickname("tester05").Buddies.Add(111);
+            Store.ByNickname("TESTER03").FacebookId = "fb1003";
+        }
+        using (var early = new Bot("ElisaMelo")) { Add(early, "AnaSouza"); early.Reply("is"); }
+        Do("click ScreenLoginMode.OnClickLoginFacebook");
+        AssertShows("ScreenMainMenu");
+        using var online = new Bot("TESTER02");
+        Until(() => Sfs != null && Sfs.BuddyList.Count(b => b.IsOnline) == 1);
+        Do("click EvrivoSFS.AddRequest tester06", "click ScreenMainMenu.OnClickFriends");
+        AssertShows("ESPERANDO");
+        AssertShows("AMIGOS: 1/3");
+        Assert.Equal(new[] { "Pending:ElisaMelo:", "Facebook:TESTER03:", "Friends:TESTER02:ONLINE", "Friends:tester05:OFFLINE", "Friends:tester06:ESPERANDO" }, Snippets());
+        Do("click SnippetFriend#2.OnClickAdd");
+        AssertShows("AMIGOS: 1/4");
+        Do("click SnippetFriend.OnClickOk");
+        AssertShows("AMIGOS: 1/5");
+        Do("click SnippetFriend#" + (Array.FindIndex(Snippets(), n => n.Contains("tester06")) + 1) + ".OnClickCancel");
+        AssertShows("AMIGOS: 1/4");
+        Assert.DoesNotContain("tester06", Show());
+    }
+
+    static SnippetPlayerRanking[] Rows(ScreenRanking r) => r.scrollviewContent.GetComponentsInChildren<SnippetPlayerRanking>();
+
+    [Fact]
+    public void Ranking_OwnRowFilteredPinnedEmptyAndGuestTextsAndCountdownArithmetic()
+    {
+        Start();
+        lock (Store.Sync)
+            for (int i = 0; i < 44; i++) Store.Accounts.Add(new Account { Id = 100 + i, IdGlobal = 300 + i, Nickname = "top" + i, Avatar = "", WeeklyPoints = 5000 - i });
+        Login("tester06", "TEST_PASSWORD_2");
+        Do("click ScreenMainMenu.OnClickRanking");
+        var r = UnityEngine.Object.FindObjectOfType<ScreenRanking>();
+        Until(() => Rows(r).Length == 49);
+        Assert.Equal("50º tester06", r.playerSnippetYou.textPosition.text + " " + r.playerSnippetYou.textName.text);
+        Assert.DoesNotContain(Rows(r), s => s.textName.text == "tester06");
+        var m = Regex.Match(r.textTitle.text, "^FALTAM (?:([1-9]\\d*) DIAS )?(\\d+)h (\\d+)MIN$");
+        Assert.True(m.Success, r.textTitle.text);
+        int d = m.Groups[1].Success ? int.Parse(m.Groups[1].Value) : 0, h = int.Parse(m.Groups[2].Value), min = int.Parse(m.Groups[3].Value);
+        var web = new System.Net.Http.HttpClient().PostAsync("http://127.0.0.1:" + WebPort + "/api/ranking/", new System.Net.Http.StringContent("{\"IdUsuario\":6}")).Result.Content.ReadAsStringAsync().Result;
+        long end = (long)Newtonsoft.Json.Linq.JObject.Parse(Newtonsoft.Json.JsonConvert.DeserializeObject<string>(web))["TempoFim"] + (long)(DateTime.UtcNow - DateTime.Now).TotalMinutes;
+        Assert.True(h < 24 && min < 60, r.textTitle.text);
+        Assert.InRange(d * 1440 + h * 60 + min, end - 1, end);
+        Do("click ScreenRanking.OnClickFilterFriends");
+        Until(() => Rows(r).Length == 1 && Rows(r)[0].textName.text == "tester06");
+        Assert.Equal("1º", r.playerSnippetYou.textPosition.text);
+
+        Start();
+        Login("TESTER04", "TEST_PASSWORD_1");
+        Do("click ScreenMainMenu.OnClickRanking");
+        AssertShows("VOCÊ AINDA NÃO PONTUOU");
+        r = UnityEngine.Object.FindObjectOfType<ScreenRanking>();
+        Assert.False(r.playerSnippetYou.textPosition.gameObject.activeSelf);
+        Do("click ScreenRanking.OnClickYourself");
+        Engine.Wait(0.3f);
+        Assert.DoesNotContain("PopupMessage", Show());
+
+        Start();
+        Login("Convidado", "senha123");
+        Do("click ScreenMainMenu.OnClickRanking");
+        AssertShows("ATIVE SEU CADASTRO PARA PONTUAR");
+        r = UnityEngine.Object.FindObjectOfType<ScreenRanking>();
+        Assert.Equal(7, Rows(r).Length);
+        Assert.Equal("Convidado", r.playerSnippetYou.textName.text);
+        Assert.False(r.playerSnippetYou.textPoints.gameObject.activeSelf);
+        Do("click ScreenRanking.OnClickYourself");
+        AssertShows("DESEJA REENVIAR O E-MAIL DE ATIVAÇÃO DO CADASTRO?");
+        Do("click PopupMessage.OnClickYes");
+        AssertShows("O e-mail foi reenviado.");
+    }
+
+    [Fact]
+    public void Invites_RequestBookkeepingBadgeAndOfflineInviteThatFailsToClose()
+    {
+        Start();
+        lock (Store.Sync) Store.Invites.Add(new Invite { id = 1, idUser = 103, nameUser = "TESTER03", idUserInvited = 101, nameUserInvited = "TESTER01", roomName = "Sala99" });
+        Login("TESTER01", "TEST_PASSWORD_1");
+        AssertShows("TESTER03 convidou você");
+        Assert.Empty(Globals.playerInvites);
+        lock (Store.Sync) Store.Invites.Clear();
+        Do("click PopupMessage.OnClickNo");
+        Engine.Wait(1f);
+        Assert.Contains("TESTER03 convidou você", Show());
+
+        using var asker = new Bot("TESTER04");
+        Add(asker, "TESTER01");
+        Add(asker, "TESTER01");
+        asker.Until(() => asker.replies.Count(x => x.Key == "is") == 2);
+        Engine.Wait(0.3f);
+        Assert.Equal(new[] { 104 }, Sfs.invitesReceived.Keys);
+        AssertShows("InviteReminder");
+        var o = new SFSObject();
+        o.PutUtfString("n", "TESTER01");
+        asker.Ext("remove", o);
+        Until(() => Sfs.invitesReceived.Count == 0 && !Show().Contains("InviteReminder"));
+
+        Do("click EvrivoSFS.AddRequest TESTER03");
+        Until(() => Sfs.invitesSent.ContainsKey(103));
+        using var friend = new Bot("TESTER03");
+        Add(friend, "TESTER01");
+        Until(() => Sfs.invitesSent.Count == 0 && Sfs.BuddyList.Count == 3);
     }
 }
