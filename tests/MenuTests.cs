@@ -18,8 +18,10 @@ public class MenuTests
     {
         Start();
         Login(nick, password);
-        Until(() => Sfs != null && Sfs.IsConnected);
+        Ready();
     }
+
+    static void Ready() => Until(() => Sfs != null && Sfs.IsConnected && !Show().Contains("WaitingCanvas"));
 
     static void Until(Func<bool> condition, float seconds = 10f)
     {
@@ -122,6 +124,7 @@ public class MenuTests
         AssertShows("ScreenSettings ScreenSettings");
         Do("click ScreenSettings.OnClickBack");
         AssertShows("ScreenMainMenu");
+        Engine.Wait(0.2f);
         Do("click ScreenMainMenu.OnClickSettings");
         Engine.Wait(0.3f);
         Do("click ScreenSettings.OnClickChangeAccount");
@@ -130,6 +133,7 @@ public class MenuTests
         Assert.False(PlayerPrefs.HasKey("playertokenglobalgames"));
         Assert.Equal("", Globals.playerToken + Globals.playerNickname + Globals.playerTokenFacebook);
         Login("TESTER01", "TEST_PASSWORD_1");
+        Ready();
         Do("click ScreenMainMenu.OnClickSettings");
         AssertShows("COMO <color=orange>TESTER01<");
         Assert.DoesNotContain("ResendEmail", Show());
@@ -258,7 +262,7 @@ public class MenuTests
     [Fact]
     public void FriendLists_EachPlayerInOneListInOrderWithCounts()
     {
-        Start("fb1001");
+        Start("fb1001", intro: false);
         lock (Store.Sync)
         {
             Store.ByNickname("AnaSouza").Buddies.AddRange(new[] { 102, 105 });
