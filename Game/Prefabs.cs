@@ -101,6 +101,8 @@ public static class Prefabs
     {
         var c = Ui<T>(null, name);
         root = c.transform;
+        // A screen opened over another takes the touches meant for the one under it.
+        if (name.StartsWith("Screen")) Img(root, "Background").rectTransform.sizeDelta = new Vector2(Screen.width, Screen.height);
         return c;
     }
 

@@ -32,7 +32,7 @@ public static class Scenes
     {
         var canvas = Ui<LoginController>(null, "Canvas").transform;
         canvas.gameObject.AddComponent<Canvas>();
-        var cheat = Ui<Cheat>(canvas, "Cheat");
+        var cheat = Ui<Cheat>(null, "Cheat");
         cheat.gameObject.AddComponent<Button>().onClick.AddListener(cheat.OnClickCheat);
         cheat.canvasCheat = Ui<Canvas>(null, "CanvasCheat", false).gameObject;
         var audio = Go("AudioManager");

@@ -6,21 +6,14 @@ public class ScreenController : MonoBehaviour
     Stack<GameObject> screens = new Stack<GameObject>();    // Pilha de telas abertas
     string lastScreen;                                      // Última tela substituída
 
-    // Abre uma tela: substitui a atual ou abre por cima dela (escondendo a de baixo)
+    // Abre uma tela: substitui a atual ou abre por cima dela
     public void ChangeScreen(string screenName, bool replace = true)
     {
-        if (screens.Count > 0)
+        if (screens.Count > 0 && replace)
         {
-            if (replace)
-            {
-                GameObject current = screens.Pop();
-                lastScreen = current.name;
-                Destroy(current);
-            }
-            else
-            {
-                screens.Peek().SetActive(false);
-            }
+            GameObject current = screens.Pop();
+            lastScreen = current.name;
+            Destroy(current);
         }
 
         GameObject screen = Instantiate(Resources.Load(screenName, typeof(GameObject)), transform) as GameObject;
@@ -32,11 +25,6 @@ public class ScreenController : MonoBehaviour
     public void DestroyCurrentScreen()
     {
         Destroy(screens.Pop());
-
-        if (screens.Count > 0)
-        {
-            screens.Peek().SetActive(true);
-        }
     }
 
     // Reabre a última tela substituída

@@ -28,7 +28,7 @@ public static class Harness
         {
             Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + WebPort);
             foreach (var f in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "StreamingAssets"), "*sfsEvrivoConfig.json"))
-                File.WriteAllText(f, File.ReadAllText(f).Replace("9933", GamePort.ToString()));
+                File.WriteAllText(f, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(f), "\"ServerPort\":\\d+", "\"ServerPort\":" + GamePort));
             ServerHost.Start(WebPort, GamePort);
             serversUp = true;
         }

@@ -238,7 +238,7 @@ public class LoginTests
         Engine.Wait(0.2f);
         Do("type ScreenSignup.inputSignupNickname Novato", "click ScreenSignup.OnClickRegulation");
         Engine.Wait(0.2f);
-        Assert.DoesNotContain("ScreenSignup", Show());
+        Assert.StartsWith("error", Engine.Command("click ScreenSignup.OnClickBack"));
         Do("click ScreenRegulation.OnClickBack");
         AssertShows("InputField[inputSignupNickname] \"Novato\"");
         Do("click ScreenSignup.OnClickBack");

@@ -43,6 +43,7 @@ namespace UnityEngine
         {
             var w = Words(line);
             if (w.Length == 0 || w[0].StartsWith("#")) return "";
+            RunStarts();    // as in the engine, a new scene's Start runs before any input reaches it
             string Rest(int n) { var p = line.Trim().Split(' ', n + 1, StringSplitOptions.RemoveEmptyEntries); return p.Length > n ? p[n].Trim() : ""; }
             try
             {
@@ -147,8 +148,8 @@ namespace UnityEngine
             return x;
         }
 
-        // A raycast-blocking overlay (an active CanvasGroup that blocks raycasts and holds no control) drawn after c under
-        // its canvas, neither its ancestor nor inside it, takes the touches meant for c.
+        // A raycast-blocking overlay (an active CanvasGroup that blocks raycasts and holds no control, or a full-screen Image
+        // with nothing under it) drawn after c under its canvas, neither its ancestor nor inside it, takes the touches meant for c.
         static bool Covered(Component c)
         {
             var past = false;
@@ -157,6 +158,7 @@ namespace UnityEngine
                 if (!t.go.self) return false;
                 if (t == c.transform) { past = true; return false; }
                 if (past && t.go.GetComponent<CanvasGroup>() is CanvasGroup g && g.enabled && g.blocksRaycasts && t.go.GetComponentInChildren<Selectable>() == null) return true;
+                if (past && t.kids.Count == 0 && t is RectTransform rt && rt.sizeDelta.x >= Screen.width && rt.sizeDelta.y >= Screen.height && t.go.GetComponent<Image>() != null) return true;
                 return t.kids.ToArray().Any(Walk);
             }
             return Walk(c.transform.root);
