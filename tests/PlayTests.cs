@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Evrivo;
+using Sfs2X.Entities.Data;
+using Sfs2X.Entities.Variables;
+using Sfs2X.Requests;
+using Sfs2X.Util;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static Harness;
+using Object = UnityEngine.Object;
+
+public class PlayTests
+{
+    static GameManager Gm => Object.FindObjectOfType<GameManager>();
+    static EvrivoSFS Sfs => Object.FindObjectOfType<EvrivoSFS>();
+
+    // TESTER02 (the bot) makes a room and invites this phone; the hero is this phone or the bot; the bot starts the match.
+    static Bot Match(bool hero, int frequency = 8000)
+    {
+        Start();
+        Login("TESTER01", "TEST_PASSWORD_1");
+        var bot = new Bot("TESTER02");
+        bot.Until(() => Sfs.sfs?.MySelf != null);
+        bot.Ext("createPrivate");
+        bot.Until(() => bot.events.Contains("roomJoin"));
+        SetRV(bot, "vc_audiofrequency", frequency);
+        var invite = new SFSObject();
+        invite.PutUtfString("n", "TESTER01");
+        invite.PutUtfString("r", bot.sfs.LastJoinedRoom.Name);
+        bot.Ext("invite", invite);
+        AssertShows("QUER JOGAR?");
+        Do("click PopupMessage.OnClickYes");
+        AssertShows("ScreenRoom");
+        if (hero) Do("click ScreenRoom.OnClickMaster"); else bot.Ext("master", null, true);
+        AssertShows("É O HERÓI");
+        Do("click ScreenRoom.OnClickReady");
+        bot.Until(() => bot.sfs.LastJoinedRoom.GetVariable("ready").GetSFSArrayValue().Count == 1);
+        bot.Ext("start", null, true);
+        AssertShows("GameManager");
+        bot.Until(() => Sfs.GetIntRV("phase") == 1);
+        return bot;
+    }
+
+    static void SetRV(Bot bot, string name, object value) =>
+        bot.sfs.Send(new SetRoomVariablesRequest(new List<RoomVariable> { new SFSRoomVariable(name, value) }, bot.sfs.LastJoinedRoom));
+
+    static int BotRV(Bot bot, string name) => bot.sfs.LastJoinedRoom.GetVariable(name).GetIntValue();
+    static List<Item> Items => Object.FindObjectsOfType<Item>().ToList();
+
+    // The hero's gyro that turns every camera to look along the pivot's rotation (GameManager.OnReceiveRotation reversed).
+    static string GyroAt(Quaternion look)
+    {
+        var q = Quaternion.Inverse(Quaternion.Euler(90f, 180f, 0f)) * look * Quaternion.Inverse(Quaternion.Euler(0f, 0f, 180f));
+        var e = q.eulerAngles;
+        return FormattableString.Invariant($"gyro {e.x} {e.y} {e.z}");
+    }
+
+    [Fact]
+    public void P1_HeroGyroTimerScoreItemsAndLimits()
+    {
+        using var bot = Match(true);
+        Do("gyro -60 30 0");
+        bot.Until(() => bot.replies.Any(r => r.Key == "r" && Math.Abs(r.Value.GetFloat("x") - 300f) < 0.1f && Math.Abs(r.Value.GetFloat("y") - 30f) < 0.1f));
+        var expect = Quaternion.Euler(90f, 180f, 0f) * (Quaternion.Euler(-60f, 30f, 0f) * Quaternion.Euler(0f, 0f, 180f));
+        Assert.True(Quaternion.Angle(expect, Gm.mainCamera.transform.rotation) < 1f);
+        bot.Until(() => BotRV(bot, "timer") < GameServer.MatchSeconds);
+        Assert.Contains("Timer Text \"" + Sfs.GetIntRV("timer") + "\"", Show());
+        bot.Until(() => Items.Count > 0 && bot.sfs.LastJoinedRoom.GetVariable("items").GetSFSArrayValue().Count == Items.Count);
+        var it = Items[0];
+        Assert.Equal(it.itemId, bot.sfs.LastJoinedRoom.GetVariable("items").GetSFSArrayValue().GetSFSObject(0).GetInt("i"));
+        it.transform.parent.eulerAngles = new Vector3(9.5f, 0f, 0f);
+        it.UpdateSpeedX(20f);
+        var u = bot.Reply("u");
+        Assert.Equal(it.itemId, u.GetInt("i"));
+        Assert.Equal(-20f, u.GetFloat("v"));
+        SetRV(bot, "score", 40);
+        AssertShows("Score Text \"40<size=70>");
+    }
+}
