@@ -80,4 +80,34 @@ public class PlayTests
         SetRV(bot, "score", 40);
         AssertShows("Score Text \"40<size=70>");
     }
+
+    static bool Chip(Item i) => i.type == ItemType.NormalChip || i.type == ItemType.SuperChip;
+
+    [Fact]
+    public void P2_TapShootsOnEveryPhoneHeroCollectsFrenzyTakesEveryChip()
+    {
+        using var bot = Match(true);
+        for (int n = 0; n < 8 && Sfs.GetIntRV("score") == 0; n++)
+        {
+            bot.Until(() => Items.Any(Chip));
+            var chip = Items.First(Chip);
+            Do(GyroAt(chip.transform.parent.rotation));
+            Engine.Wait(0.1f);
+            Do(GyroAt(chip.transform.parent.rotation), "tap 540 960");
+            var c = bot.Reply("c");
+            Assert.True(Vector3.Angle(Gm.mainCamera.transform.forward, new Vector3(c.GetFloat("x"), c.GetFloat("y"), c.GetFloat("z"))) < 5f);
+            bot.Until(() => Gm.armControllerActive.arms.Any(a => a.meshRoot.localScale.z > 2f));
+            Engine.Wait(0.8f);
+        }
+        AssertShows("Score Text \"" + Sfs.GetIntRV("score") + "<size");
+        Assert.NotEqual(0, Sfs.GetIntRV("score"));
+        Do("click ArmButtom#4.OnClickArms");
+        AssertShows("FrenzyArms SuperArmController");
+        Engine.Wait(1f);
+        bot.Until(() => Items.Any(Chip));
+        var chips = Items.Where(Chip).ToList();
+        int score = Sfs.GetIntRV("score");
+        Do("tap 540 960");
+        bot.Until(() => chips.All(i => i == null) && Sfs.GetIntRV("score") >= score + 10 * chips.Count);
+    }
 }
