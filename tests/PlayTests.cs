@@ -110,4 +110,33 @@ public class PlayTests
         Do("tap 540 960");
         bot.Until(() => chips.All(i => i == null) && Sfs.GetIntRV("score") >= score + 10 * chips.Count);
     }
+
+    [Fact]
+    public void P3_ArmButtonsSwitchArmsCountDropsAndDrains()
+    {
+        using var bot = Match(true);
+        AssertShows("Mola ArmButtom Button[OnClickArms]\n      Fill\n      Amount Text \"<size=40>x</size>3\"");
+        Do("click ArmButtom#1.OnClickArms");
+        AssertShows("MolaArms ArmController");
+        Do("click ArmButtom#2.OnClickArms");
+        AssertShows("x</size>2\"\n    Spider ArmButtom Button[OnClickArms]\n      Fill\n      Amount Text \"<size=40>x</size>2\"");
+        bot.Until(() => BotRV(bot, "currentarm") == 1 && BotRV(bot, "armcount1") == 2);
+        var fill = Gm.armsButton[ArmType.Mola].fill.fillAmount;
+        Assert.InRange(fill, 0.8f, 0.99f);
+        Engine.Wait(1f);
+        Assert.InRange(Gm.armsButton[ArmType.Mola].fill.fillAmount, 0.5f, fill - 0.05f);
+        Assert.DoesNotContain("NormalArms", Show());
+        Assert.Equal(2, BotRV(bot, "armcount2"));
+        Do("click ArmButtom#4.OnClickArms");
+        AssertShows("FrenzyArms SuperArmController");
+        Assert.DoesNotContain("Frenzy ArmButtom", Show());
+        Engine.Wait(1f);
+        Do("click ArmButtom#1.OnClickArms");
+        AssertShows("x</size>1\"\n    Spider");
+        Engine.Wait(1f);
+        Gm.OnClickArms(Gm.armsController[(int)ArmType.Frenzy]);
+        Engine.Wait(0.5f);
+        Assert.Equal(1, Sfs.GetIntRV("currentarm"));
+        Assert.Contains("MolaArms ArmController", Show());
+    }
 }
