@@ -139,4 +139,22 @@ public class PlayTests
         Assert.Equal(1, Sfs.GetIntRV("currentarm"));
         Assert.Contains("MolaArms ArmController", Show());
     }
+
+    [Fact]
+    public void P4_KetchupSplatsEveryScreenHeroShakeClearsThem()
+    {
+        using var bot = Match(true);
+        Do("shake");
+        Engine.Wait(0.3f);
+        var ketchup = new SFSObject();
+        ketchup.PutInt("t", (int)ItemType.Ketchup);
+        bot.Ext("i", ketchup, true);
+        bot.Reply("k");
+        AssertShows("  Ketchup\n");
+        Assert.DoesNotContain(bot.replies, r => r.Key == "shake");
+        Do("shake");
+        bot.Reply("shake");
+        Engine.Wait(0.5f);
+        Assert.DoesNotContain("  Ketchup\n", Show());
+    }
 }
