@@ -157,4 +157,21 @@ public class PlayTests
         Engine.Wait(0.5f);
         Assert.DoesNotContain("  Ketchup\n", Show());
     }
+
+    [Fact]
+    public void P5_ScreenshotSavedInRoomFolderWithFlashOneAtATime()
+    {
+        using var bot = Match(true);
+        var dir = Path.Combine(Application.persistentDataPath, "Screenshots", bot.sfs.LastJoinedRoom.Name);
+        Do("click GameManager.OnClickScreenshot", "click GameManager.OnClickScreenshot");
+        float flash = 0f;
+        for (int i = 0; i < 15; i++, Engine.Wait(0.03f)) flash = Math.Max(flash, Gm.flash.color.a);
+        Assert.True(flash > 0.5f);
+        Assert.Equal(new[] { "Screenshot0.png" }, Directory.GetFiles(dir).Select(Path.GetFileName));
+        Engine.Wait(0.1f);
+        Assert.Equal(0f, Gm.flash.color.a);
+        Do("click GameManager.OnClickScreenshot");
+        Assert.Equal(2, Directory.GetFiles(dir).Length);
+        Assert.True(File.Exists(Path.Combine(dir, "Screenshot1.png")));
+    }
 }
