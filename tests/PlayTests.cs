@@ -174,4 +174,32 @@ public class PlayTests
         Assert.Equal(2, Directory.GetFiles(dir).Length);
         Assert.True(File.Exists(Path.Combine(dir, "Screenshot1.png")));
     }
+
+    [Fact]
+    public void P6_ModelToggleSettingsPanelAbandonAndDebugCanvas()
+    {
+        using var bot = Match(true);
+        Assert.Contains("  CanvasMaster\n", Show());
+        Assert.Contains("Video ScaleToAspect", Show());
+        Do("click GameManager.OnClickChangeModel3D");
+        bot.Until(() => !bot.sfs.LastJoinedRoom.GetVariable("vc_videoenabled").GetBoolValue() && !Show().Contains("Video ScaleToAspect"));
+        Assert.Contains("Level\n  Sphere ReverseNormals\n  Sky RandomRotateLoop", Show());
+        Assert.Equal(Gm.spriteToggleOff, Gm.toggleHandle.sprite);
+        Do("click GameManager.OnClickChangeModel3D");
+        AssertShows("Video ScaleToAspect");
+        Assert.DoesNotContain("Level", Show());
+        Assert.Equal(Gm.spriteToggleOn, Gm.toggleHandle.sprite);
+        for (int i = 0; i < 11; i++) Do("click GameManager.OnClickDebugMaster");
+        Assert.DoesNotContain("CanvasMaster", Show());
+        Do("click GameManager.OnClickSettings");
+        AssertShows("ScreenSettingsGame ScreenSettingsGame");
+        Do("tap 540 960");
+        Engine.Wait(0.3f);
+        Assert.DoesNotContain(bot.replies, r => r.Key == "c");
+        Do("click ScreenSettingsGame.OnClickBack");
+        Assert.DoesNotContain("ScreenSettingsGame", Show());
+        Do("click GameManager.OnClickSettings", "click ScreenSettingsGame.OnClickAbandonarPartida");
+        AssertShows("ABANDONO");
+        Assert.Contains("ScreenMainMenu", Show());
+    }
 }
