@@ -19,9 +19,9 @@ public class PlayTests
     static EvrivoSFS Sfs => Object.FindObjectOfType<EvrivoSFS>();
 
     // TESTER02 (the bot) makes a room and invites this phone; the hero is this phone or the bot; the bot starts the match.
-    static Bot Match(bool hero, int frequency = 8000)
+    static Bot Room(bool hero, int frequency)
     {
-        Start();
+        Harness.Start();
         Login("TESTER01", "TEST_PASSWORD_1");
         var bot = new Bot("TESTER02");
         bot.Until(() => Sfs.sfs?.MySelf != null);
@@ -39,6 +39,13 @@ public class PlayTests
         AssertShows("É O HERÓI");
         Do("click ScreenRoom.OnClickReady");
         bot.Until(() => bot.sfs.LastJoinedRoom.GetVariable("ready").GetSFSArrayValue().Count == 1);
+        return bot;
+    }
+
+    static Bot Match(bool hero, int frequency = 8000) => Start(Room(hero, frequency));
+
+    static Bot Start(Bot bot)
+    {
         bot.Ext("start", null, true);
         AssertShows("GameManager");
         bot.Until(() => Sfs.GetIntRV("phase") == 1);
@@ -201,5 +208,96 @@ public class PlayTests
         Do("click GameManager.OnClickSettings", "click ScreenSettingsGame.OnClickAbandonarPartida");
         AssertShows("ABANDONO");
         Assert.Contains("ScreenMainMenu", Show());
+    }
+
+    static SFSObject Part(string cmd, int frame, int parts, int index, object data, int owner = 0)
+    {
+        var o = new SFSObject();
+        o.PutByte("fi", (byte)frame);
+        o.PutInt("p", parts);
+        o.PutInt("pi", index);
+        o.PutInt("i", owner);
+        if (data is float[] f) o.PutFloatArray("d", f); else o.PutByteArray("d", new ByteArray((byte[])data));
+        return o;
+    }
+
+    static void Send(Bot bot, string cmd, params SFSObject[] parts)
+    {
+        foreach (var p in parts) bot.Ext(cmd, p, true);
+        bot.Until(() => true);
+        Engine.Wait(0.3f);
+    }
+
+    static AudioSource Voice(Bot bot) => Object.FindObjectsOfType<AudioSource>().FirstOrDefault(a => a.name == "MicrophoneAudio" + bot.sfs.MySelf.Id);
+
+    [Fact]
+    public void P7_HeroVideoToTheRoomOthersAudioAtRoomFrequency()
+    {
+        using var bot = Match(true, 16000);
+        bot.Until(() => bot.sfs.LastJoinedRoom.ContainsVariable("vc_aspectratio"));
+        Assert.Equal(1080.0 / 1920.0, bot.sfs.LastJoinedRoom.GetVariable("vc_aspectratio").GetDoubleValue(), 3);
+        var v = bot.Reply("v");
+        Assert.Equal(1, v.GetInt("p"));
+        var picture = new Texture2D(1, 1);
+        Assert.True(picture.LoadImage(v.GetByteArray("d").Bytes));
+        Assert.Equal(128, picture.width);
+        Send(bot, "a", Part("a", 3, 2, 0, new float[9000], bot.sfs.MySelf.Id), Part("a", 3, 2, 1, new float[7000], bot.sfs.MySelf.Id));
+        Assert.True(Voice(bot).isPlaying);
+        Assert.Equal(16000, Voice(bot).clip.frequency);
+        Assert.Equal(16000, Voice(bot).clip.samples);
+    }
+
+    [Fact]
+    public void P8_PhaseTwoLoadsEndGameOnEveryPhone()
+    {
+        GameServer.MatchSeconds = 3;
+        try
+        {
+            using var bot = Match(false);
+            AssertShows("EndGameController");
+            bot.Until(() => BotRV(bot, "phase") == 2);
+        }
+        finally { GameServer.MatchSeconds = 60; }
+    }
+
+    [Fact]
+    public void VideoAndAudioPartsReassembleSkippingMissingForeignAndLeftPlayers()
+    {
+        var bot = Room(false, 8000);
+        using (var third = new Bot("TESTER03"))
+        {
+            var join = new SFSObject();
+            join.PutUtfString("r", bot.sfs.LastJoinedRoom.Name);
+            third.Ext("joinPrivate", join);
+            third.Until(() => third.events.Contains("roomJoin"));
+            Send(third, "a", Part("a", 1, 1, 0, new float[50], third.sfs.MySelf.Id));
+            Assert.NotNull(Voice(third));
+            third.Ext("exitRoom");
+            bot.Until(() => Voice(third) == null);
+        }
+        using (Start(bot))
+        {
+            SetRV(bot, "vc_aspectratio", 0.75);
+            SetRV(bot, "vc_videoenabled", true);
+            var chat = Object.FindObjectOfType<SmartFoxVideoChat>();
+            bot.Until(() => chat.rawImage.rectTransform.sizeDelta == new Vector2(1920f, 1440f) && chat.videoActivated);
+            Assert.Contains("Video ScaleToAspect", Show());
+            var tex = new Texture2D(4, 2);
+            tex.SetPixels32(Enumerable.Range(0, 8).Select(i => new Color32((byte)(i * 30), 1, 2, 255)).ToArray());
+            var data = tex.EncodeToPNG();
+            var cut = new[] { data.Take(10).ToArray(), data.Skip(10).Take(10).ToArray(), data.Skip(20).ToArray() };
+            Send(bot, "v", Part("v", 5, 3, 0, cut[0]), Part("v", 5, 3, 2, cut[2]), Part("v", 5, 2, 1, cut[1]), Part("v", 5, 3, 3, cut[1]));
+            Assert.Equal(8, chat.rawImage.texture.width);
+            Send(bot, "v", Part("v", 5, 3, 1, cut[1]));
+            Assert.Equal(4, chat.rawImage.texture.width);
+            Assert.Equal(tex.GetPixels32(), ((Texture2D)chat.rawImage.texture).GetPixels32());
+            Send(bot, "a", Part("a", 9, 2, 1, new float[20], bot.sfs.MySelf.Id));
+            Assert.Null(Voice(bot));
+            Send(bot, "a", Part("a", 9, 2, 0, new float[30], bot.sfs.MySelf.Id));
+            Assert.Equal(50, Voice(bot).clip.samples);
+            var a = bot.Reply("a");
+            Assert.Equal(Sfs.sfs.MySelf.Id, a.GetInt("i"));
+            Assert.NotEmpty(a.GetFloatArray("d"));
+        }
     }
 }
