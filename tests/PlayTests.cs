@@ -300,4 +300,79 @@ public class PlayTests
             Assert.NotEmpty(a.GetFloatArray("d"));
         }
     }
+
+    static SFSObject ItemObj(int id, ItemType t, float x, float v)
+    {
+        var o = new SFSObject();
+        o.PutInt("i", id); o.PutInt("t", (int)t); o.PutFloat("x", x); o.PutFloat("y", 0f); o.PutFloat("v", v); o.PutFloat("h", 0f);
+        return o;
+    }
+
+    static void Publish(Bot bot, params SFSObject[] items)
+    {
+        var a = new SFSArray();
+        foreach (var i in items) a.AddSFSObject(i);
+        SetRV(bot, "items", a);
+    }
+
+    static float Pitch(Item i) { var x = i.transform.parent.eulerAngles.x; return x > 180f ? x - 360f : x; }
+
+    [Fact]
+    public void ItemsMirrorTheRoomOnlyTheHeroBouncesAndCollectsEachOnce()
+    {
+        using (var bot = Match(false))
+        {
+            Publish(bot, ItemObj(1, ItemType.NormalChip, 8f, 20f), ItemObj(2, ItemType.BadChip, -20f, 0f));
+            bot.Until(() => Items.Count == 2);
+            Engine.Wait(0.5f);
+            var chip = Items.First(i => i.itemId == 1);
+            Assert.True(Pitch(chip) > 10f && chip.speed.x == 20f);
+            var u = new SFSObject();
+            u.PutInt("i", 1); u.PutFloat("v", -20f);
+            Send(bot, "u", u);
+            u.PutInt("i", 99);
+            Send(bot, "u", u);
+            Assert.Equal(-20f, chip.speed.x);
+            Do("click Item.Collect");
+            Engine.Wait(0.3f);
+            Assert.Equal(2, Items.Count);
+            Assert.Equal(0, Sfs.GetIntRV("score"));
+            Publish(bot, ItemObj(2, ItemType.BadChip, -20f, 0f));
+            bot.Until(() => Items.Count == 1 && Items[0].itemId == 2);
+        }
+        using (var bot = Match(true))
+        {
+            bot.Until(() => Items.Any(Chip));
+            var chip = Items.First(Chip);
+            chip.transform.parent.eulerAngles = new Vector3(-59.5f, 0f, 0f);
+            chip.UpdateSpeedX(-20f);
+            Assert.Equal(20f, bot.Reply("u").GetFloat("v"));
+            Assert.InRange(Pitch(chip), -60.01f, -58f);
+            var kids = new List<Transform>();
+            foreach (Transform k in Gm.cubeGroup) kids.Add(k);
+            int n = kids.IndexOf(chip.transform.parent) + 1, points = chip.type == ItemType.NormalChip ? 10 : 30;
+            Do("click Item#" + n + ".Collect", "click Item#" + n + ".Collect");
+            bot.Until(() => BotRV(bot, "score") == points);
+            Engine.Wait(0.5f);
+            Assert.Equal(points, BotRV(bot, "score"));
+        }
+    }
+
+    [Fact]
+    public void ArmButtonCooldownOnlyOnADropOfMolaOrSpider()
+    {
+        using var bot = Match(false);
+        SetRV(bot, "armcount1", 2);
+        SetRV(bot, "armcount2", 5);
+        SetRV(bot, "armcount3", 1);
+        bot.Until(() => Sfs.GetIntRV("armcount3") == 1);
+        Engine.Wait(0.2f);
+        Assert.InRange(Gm.armsButton[ArmType.Mola].fill.fillAmount, 0.9f, 0.999f);
+        Assert.Equal(0f, Gm.armsButton[ArmType.Spider].fill.fillAmount);
+        Assert.Equal(0f, Gm.armsButton[ArmType.Bionico].fill.fillAmount);
+        SetRV(bot, "armcount2", 0);
+        bot.Until(() => !Show().Contains("Spider ArmButtom"));
+        Assert.Equal(1f, Gm.armsButton[ArmType.Spider].fill.fillAmount);
+        Assert.Contains("Amount Text \"<size=40>x</size>2\"\n    Bionico ArmButtom Button[OnClickArms]\n      Fill\n      Amount Text \"<size=40>x</size>1\"", Show());
+    }
 }
