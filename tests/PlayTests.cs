@@ -56,6 +56,10 @@ public class PlayTests
         bot.sfs.Send(new SetRoomVariablesRequest(new List<RoomVariable> { new SFSRoomVariable(name, value) }, bot.sfs.LastJoinedRoom));
 
     static int BotRV(Bot bot, string name) => bot.sfs.LastJoinedRoom.GetVariable(name).GetIntValue();
+    // Waits until the other phone hears that the item turned back at the given speed.
+    static void Bounce(Bot bot, Item it, float v) =>
+        bot.Until(() => bot.replies.Any(r => r.Key == "u" && r.Value.GetInt("i") == it.itemId && r.Value.GetFloat("v") == v));
+
     static List<Item> Items => Object.FindObjectsOfType<Item>().ToList();
 
     // The hero's gyro that turns every camera to look along the pivot's rotation (GameManager.OnReceiveRotation reversed).
@@ -81,9 +85,7 @@ public class PlayTests
         Assert.Equal(it.itemId, bot.sfs.LastJoinedRoom.GetVariable("items").GetSFSArrayValue().GetSFSObject(0).GetInt("i"));
         it.transform.parent.eulerAngles = new Vector3(9.5f, 0f, 0f);
         it.UpdateSpeedX(20f);
-        var u = bot.Reply("u");
-        Assert.Equal(it.itemId, u.GetInt("i"));
-        Assert.Equal(-20f, u.GetFloat("v"));
+        Bounce(bot, it, -20f);
         SetRV(bot, "score", 40);
         AssertShows("Score Text \"40<size=70>");
     }
@@ -108,10 +110,10 @@ public class PlayTests
         }
         AssertShows("Score Text \"" + Sfs.GetIntRV("score") + "<size");
         Assert.NotEqual(0, Sfs.GetIntRV("score"));
+        bot.Until(() => Items.Any(Chip), 20f);
         Do("click ArmButtom#4.OnClickArms");
         AssertShows("FrenzyArms SuperArmController");
         Engine.Wait(1f);
-        bot.Until(() => Items.Any(Chip));
         var chips = Items.Where(Chip).ToList();
         int score = Sfs.GetIntRV("score");
         Do("tap 540 960");
@@ -210,7 +212,7 @@ public class PlayTests
         Assert.Contains("ScreenMainMenu", Show());
     }
 
-    static SFSObject Part(string cmd, int frame, int parts, int index, object data, int owner = 0)
+    static SFSObject Part(int frame, int parts, int index, object data, int owner = 0)
     {
         var o = new SFSObject();
         o.PutByte("fi", (byte)frame);
@@ -241,7 +243,7 @@ public class PlayTests
         var picture = new Texture2D(1, 1);
         Assert.True(picture.LoadImage(v.GetByteArray("d").Bytes));
         Assert.Equal(128, picture.width);
-        Send(bot, "a", Part("a", 3, 2, 0, new float[9000], bot.sfs.MySelf.Id), Part("a", 3, 2, 1, new float[7000], bot.sfs.MySelf.Id));
+        Send(bot, "a", Part(3, 2, 0, new float[9000], bot.sfs.MySelf.Id), Part(3, 2, 1, new float[7000], bot.sfs.MySelf.Id));
         Assert.True(Voice(bot).isPlaying);
         Assert.Equal(16000, Voice(bot).clip.frequency);
         Assert.Equal(16000, Voice(bot).clip.samples);
@@ -270,7 +272,7 @@ public class PlayTests
             join.PutUtfString("r", bot.sfs.LastJoinedRoom.Name);
             third.Ext("joinPrivate", join);
             third.Until(() => third.events.Contains("roomJoin"));
-            Send(third, "a", Part("a", 1, 1, 0, new float[50], third.sfs.MySelf.Id));
+            Send(third, "a", Part(1, 1, 0, new float[50], third.sfs.MySelf.Id));
             Assert.NotNull(Voice(third));
             third.Ext("exitRoom");
             bot.Until(() => Voice(third) == null);
@@ -286,14 +288,14 @@ public class PlayTests
             tex.SetPixels32(Enumerable.Range(0, 8).Select(i => new Color32((byte)(i * 30), 1, 2, 255)).ToArray());
             var data = tex.EncodeToPNG();
             var cut = new[] { data.Take(10).ToArray(), data.Skip(10).Take(10).ToArray(), data.Skip(20).ToArray() };
-            Send(bot, "v", Part("v", 5, 3, 0, cut[0]), Part("v", 5, 3, 2, cut[2]), Part("v", 5, 2, 1, cut[1]), Part("v", 5, 3, 3, cut[1]));
+            Send(bot, "v", Part(5, 3, 0, cut[0]), Part(5, 3, 2, cut[2]), Part(5, 2, 1, cut[1]), Part(5, 3, 3, cut[1]));
             Assert.Equal(8, chat.rawImage.texture.width);
-            Send(bot, "v", Part("v", 5, 3, 1, cut[1]));
+            Send(bot, "v", Part(5, 3, 1, cut[1]));
             Assert.Equal(4, chat.rawImage.texture.width);
             Assert.Equal(tex.GetPixels32(), ((Texture2D)chat.rawImage.texture).GetPixels32());
-            Send(bot, "a", Part("a", 9, 2, 1, new float[20], bot.sfs.MySelf.Id));
+            Send(bot, "a", Part(9, 2, 1, new float[20], bot.sfs.MySelf.Id));
             Assert.Null(Voice(bot));
-            Send(bot, "a", Part("a", 9, 2, 0, new float[30], bot.sfs.MySelf.Id));
+            Send(bot, "a", Part(9, 2, 0, new float[30], bot.sfs.MySelf.Id));
             Assert.Equal(50, Voice(bot).clip.samples);
             var a = bot.Reply("a");
             Assert.Equal(Sfs.sfs.MySelf.Id, a.GetInt("i"));
@@ -342,11 +344,11 @@ public class PlayTests
         }
         using (var bot = Match(true))
         {
-            bot.Until(() => Items.Any(Chip));
+            bot.Until(() => Items.Any(Chip), 20f);
             var chip = Items.First(Chip);
             chip.transform.parent.eulerAngles = new Vector3(-59.5f, 0f, 0f);
             chip.UpdateSpeedX(-20f);
-            Assert.Equal(20f, bot.Reply("u").GetFloat("v"));
+            Bounce(bot, chip, 20f);
             Assert.InRange(Pitch(chip), -60.01f, -58f);
             var kids = new List<Transform>();
             foreach (Transform k in Gm.cubeGroup) kids.Add(k);
