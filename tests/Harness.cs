@@ -58,11 +58,12 @@ public static class Harness
 
     public static string Show() => Engine.Command("show");
 
-    // Runs console commands, failing on an error.
+    // Runs console commands as the console does, one a frame, failing on an error.
     public static void Do(params string[] commands)
     {
         foreach (var c in commands)
         {
+            Engine.Frame();     // the console takes one command a frame
             var r = Engine.Command(c);
             Assert.False(r.StartsWith("error"), c + ": " + r);
         }

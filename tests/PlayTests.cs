@@ -353,7 +353,8 @@ public class PlayTests
             var kids = new List<Transform>();
             foreach (Transform k in Gm.cubeGroup) kids.Add(k);
             int n = kids.IndexOf(chip.transform.parent) + 1, points = chip.type == ItemType.NormalChip ? 10 : 30;
-            Do("click Item#" + n + ".Collect", "click Item#" + n + ".Collect");
+            Do("click Item#" + n + ".Collect");
+            Assert.Equal("", Engine.Command("click Item#" + n + ".Collect"));
             bot.Until(() => BotRV(bot, "score") == points);
             Engine.Wait(0.5f);
             Assert.Equal(points, BotRV(bot, "score"));
