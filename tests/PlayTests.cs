@@ -78,8 +78,7 @@ public class PlayTests
         bot.Until(() => bot.replies.Any(r => r.Key == "r" && Math.Abs(r.Value.GetFloat("x") - 300f) < 0.1f && Math.Abs(r.Value.GetFloat("y") - 30f) < 0.1f));
         var expect = Quaternion.Euler(90f, 180f, 0f) * (Quaternion.Euler(-60f, 30f, 0f) * Quaternion.Euler(0f, 0f, 180f));
         Assert.True(Quaternion.Angle(expect, Gm.mainCamera.transform.rotation) < 1f);
-        bot.Until(() => Sfs.GetIntRV("timer") < GameServer.MatchSeconds);
-        Assert.Contains("Timer Text \"" + Sfs.GetIntRV("timer") + "\"", Show());
+        bot.Until(() => Sfs.GetIntRV("timer") < GameServer.MatchSeconds && Show().Contains("Timer Text \"" + Sfs.GetIntRV("timer") + "\""));
         bot.Until(() => Items.Count > 0 && bot.sfs.LastJoinedRoom.GetVariable("items").GetSFSArrayValue().Count == Items.Count);
         var it = Items[0];
         Assert.Equal(it.itemId, bot.sfs.LastJoinedRoom.GetVariable("items").GetSFSArrayValue().GetSFSObject(0).GetInt("i"));
