@@ -278,6 +278,7 @@ public class MenuTests
         Do("click EvrivoSFS.AddRequest tester06", "click ScreenMainMenu.OnClickFriends");
         AssertShows("ESPERANDO");
         AssertShows("AMIGOS: 1/3");
+        AssertShows("TESTER03");
         Assert.Equal(new[] { "Pending:ElisaMelo:", "Facebook:TESTER03:", "Friends:TESTER02:ONLINE", "Friends:tester05:OFFLINE", "Friends:tester06:ESPERANDO" }, Snippets());
         Do("click SnippetFriend#2.OnClickAdd");
         AssertShows("AMIGOS: 1/4");
