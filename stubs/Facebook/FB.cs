@@ -33,12 +33,11 @@ namespace Facebook.Unity
     {
         public static AccessToken CurrentAccessToken { get; internal set; }
         public string TokenString { get; internal set; }
-        public string UserId { get; internal set; }
     }
 
     public static class FB
     {
-        class Account { public string id, token, name; public List<string> friends = new List<string>(); }
+        class Account { public string id, token; public List<string> friends = new List<string>(); }
 
         const int PageSize = 2;
         static List<Account> accounts;
@@ -69,13 +68,13 @@ namespace Facebook.Unity
         {
             var acc = Accounts.Find(a => a.id == Environment.GetEnvironmentVariable("FB_ACCOUNT"));
             if (acc == null) { callback?.Invoke(new Result { Cancelled = true, RawResult = "{\"cancelled\":true}" }); return; }
-            AccessToken.CurrentAccessToken = new AccessToken { TokenString = acc.token, UserId = acc.id };
+            AccessToken.CurrentAccessToken = new AccessToken { TokenString = acc.token };
             callback?.Invoke(new Result { RawResult = JsonConvert.SerializeObject(new { access_token = acc.token, user_id = acc.id, granted_permissions = string.Join(",", permissions) }) });
         }
 
         public static void LogOut() => AccessToken.CurrentAccessToken = null;
 
-        // Answers /me (or /<id>) with fields id, name, friends{id}, and /<id>/friends?after=n (the paging.next links).
+        // Answers /me (or /<id>) with fields id, friends{id}, and /<id>/friends?after=n (the paging.next links).
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback, IDictionary<string, string> formData = null)
         {
             var uri = new Uri(new Uri("https://graph.facebook.com"), query);
@@ -96,9 +95,8 @@ namespace Facebook.Unity
                 body = Page(acc, token, args.TryGetValue("after", out var a) ? int.Parse(a) : 0);
             else
             {
-                string fields = args.TryGetValue("fields", out var f) ? f : "id,name";
+                string fields = args.TryGetValue("fields", out var f) ? f : "id";
                 body = new JObject { ["id"] = acc.id };
-                if (fields.Contains("name")) body["name"] = acc.name;
                 if (fields.Contains("friends")) body["friends"] = Page(acc, token, 0);
             }
             callback?.Invoke(new Result { RawResult = body.ToString(Formatting.None) });
@@ -109,8 +107,7 @@ namespace Facebook.Unity
             var page = new JObject
             {
                 ["data"] = new JArray(acc.friends.Skip(after).Take(PageSize).Select(id => new JObject { ["id"] = id })),
-                ["paging"] = new JObject(),
-                ["summary"] = new JObject { ["total_count"] = acc.friends.Count }
+                ["paging"] = new JObject()
             };
             if (after + PageSize < acc.friends.Count)
                 page["paging"]["next"] = "https://graph.facebook.com/v3.2/" + acc.id + "/friends?access_token=" + token + "&limit=" + PageSize + "&after=" + (after + PageSize);

@@ -191,7 +191,6 @@ public static partial class GameServer
     }
 
     static Conn Online(Account a) => clients.FirstOrDefault(x => x.Acc == a);
-    static Conn Online(string name) => clients.FirstOrDefault(x => x.Acc != null && string.Equals(x.Name, name, StringComparison.OrdinalIgnoreCase));
 
     static JArray Info(Account a) => T("obj", new JObject { ["i"] = I(a.IdGlobal), ["n"] = S(a.Nickname), ["a"] = S(a.Avatar ?? "") });
 

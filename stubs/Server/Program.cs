@@ -12,12 +12,6 @@ public static class ServerHost
         GameServer.Start(gamePort);
     }
 
-    public static void Stop()
-    {
-        WebApi.Stop();
-        GameServer.Stop();
-    }
-
     public static void Main(string[] args)
     {
         int webPort = args.Length > 0 ? int.Parse(args[0]) : 8080;

@@ -29,12 +29,9 @@ namespace Sfs2X.Entities.Data
         string GetUtfString(string key);
         ByteArray GetByteArray(string key);
         float[] GetFloatArray(string key);
-        ISFSArray GetSFSArray(string key);
         void PutBool(string key, bool val);
         void PutByte(string key, byte val);
         void PutInt(string key, int val);
-        void PutFloat(string key, float val);
-        void PutUtfString(string key, string val);
         void PutText(string key, string val);
         void PutByteArray(string key, ByteArray val);
         void PutFloatArray(string key, float[] val);
@@ -46,7 +43,6 @@ namespace Sfs2X.Entities.Data
         int Size();
         ISFSObject GetSFSObject(int index);
         string GetUtfString(int index);
-        void AddSFSObject(ISFSObject val);
     }
 
     public class SFSObject : ISFSObject

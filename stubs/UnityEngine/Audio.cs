@@ -37,7 +37,6 @@ namespace UnityEngine
         public AudioClip clip;
         public bool isPlaying => clip != null && gameObject.activeInHierarchy && Time.time - started < clip.length;
         public void Play() { started = Time.time; }
-        public void Stop() { started = float.NegativeInfinity; }
     }
 
     public static class Microphone
@@ -57,8 +56,6 @@ namespace UnityEngine
             return clip = AudioClip.Create("Microphone", lengthSec * frequency, 1, frequency, false);
         }
 
-        public static void End(string deviceName) { Fill(); clip = null; }
-        public static bool IsRecording(string deviceName) { Fill(); return clip != null; }
 
         public static int GetPosition(string deviceName)
         {

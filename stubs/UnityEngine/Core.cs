@@ -23,20 +23,14 @@ namespace UnityEngine
 
         public static Object Instantiate(Object original) => Engine.Clone(original, null, false, null, null);
         public static Object Instantiate(Object original, Transform parent) => Engine.Clone(original, parent, false, null, null);
-        public static T Instantiate<T>(T original) where T : Object => (T)Engine.Clone(original, null, false, null, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.Clone(original, parent, false, null, null);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Engine.Clone(original, parent, worldPositionStays, null, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Engine.Clone(original, null, true, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Engine.Clone(original, parent, true, position, rotation);
         public static void Destroy(Object obj) { if (!Dead(obj)) Engine.toDestroy.Add(obj); }
-        public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
         public static void DontDestroyOnLoad(Object target)
         {
             var g = target as GameObject ?? (target as Component)?.go;
             if (g != null) g.tr.root.go.ddol = true;
         }
         public static T FindObjectOfType<T>() where T : Object => Engine.Active().SelectMany(g => g.comps).OfType<T>().FirstOrDefault();
-        public static Object FindObjectOfType(Type type) => Engine.Active().SelectMany(g => g.comps).FirstOrDefault(type.IsInstanceOfType);
         public static T[] FindObjectsOfType<T>() where T : Object => Engine.Active().SelectMany(g => g.comps).OfType<T>().ToArray();
     }
 
@@ -53,7 +47,6 @@ namespace UnityEngine
         internal bool self = true, asset, hold, ddol;
         public string tag = "Untagged";
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
@@ -67,7 +60,6 @@ namespace UnityEngine
         public GameObject gameObject => this;
         public bool activeSelf => self;
         public bool activeInHierarchy => self && (tr.par is null || tr.par.go.activeInHierarchy);
-        public bool CompareTag(string t) => tag == t;
         public void SetActive(bool value) { if (self == value) return; self = value; Engine.Sync(this); }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
@@ -124,10 +116,8 @@ namespace UnityEngine
         public Transform transform => go.tr;
         public override string name { get => go.name; set => go.name = value; }
         public string tag { get => go.tag; set => go.tag = value; }
-        public bool CompareTag(string t) => go.tag == t;
         public Component GetComponent(Type type) => go.GetComponent(type);
         public T GetComponent<T>() => go.GetComponent<T>();
-        public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
@@ -145,9 +135,7 @@ namespace UnityEngine
     {
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartRoutine(this, routine);
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.stopped = true; }
-        public void StopAllCoroutines() => Engine.StopRoutines(this);
         public void Invoke(string methodName, float time) => Engine.invokes.Add((this, methodName, Time.time + time));
-        public void CancelInvoke() => Engine.invokes.RemoveAll(i => i.b == this);
     }
 
     public class Transform : Component, IEnumerable
@@ -161,14 +149,12 @@ namespace UnityEngine
         public Vector3 localPosition { get => lp; set => lp = value; }
         public Quaternion localRotation { get => lr; set => lr = value; }
         public Vector3 localScale { get => ls; set => ls = value; }
-        public Vector3 localEulerAngles { get => lr.eulerAngles; set => lr = Quaternion.Euler(value); }
         public Vector3 position { get => par is null ? lp : par.TransformPoint(lp); set => lp = par is null ? value : par.InverseTransformPoint(value); }
         public Quaternion rotation { get => par is null ? lr : par.rotation * lr; set => lr = par is null ? value : Quaternion.Inverse(par.rotation) * value; }
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => par is null ? ls : Vector3.Scale(par.lossyScale, ls);
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 up => rotation * Vector3.up;
-        public Vector3 right => rotation * Vector3.right;
         public Transform root => par is null ? this : par.root;
         public int childCount => kids.Count;
         public Transform GetChild(int index) => kids[index];
@@ -191,7 +177,6 @@ namespace UnityEngine
         }
 
         public Transform parent { get => par; set => SetParent(value, true); }
-        public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (ReferenceEquals(p, par)) return;
@@ -210,7 +195,6 @@ namespace UnityEngine
         }
 
         public void SetAsLastSibling() => Move(int.MaxValue);
-        public void SetAsFirstSibling() => Move(0);
         void Move(int i)
         {
             var l = par?.kids;
@@ -224,12 +208,11 @@ namespace UnityEngine
     {
         public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
         public Vector2 anchoredPosition { get => new Vector2(lp.x, lp.y); set => lp = new Vector3(value.x, value.y, lp.z); }
-        public Rect rect => new Rect(-sizeDelta.x / 2, -sizeDelta.y / 2, sizeDelta.x, sizeDelta.y);
     }
 
     public sealed class Camera : Behaviour
     {
-        public float fieldOfView = 60, nearClipPlane = 0.3f, farClipPlane = 1000;
+        public float fieldOfView = 60, nearClipPlane = 0.3f;
         float? asp;
         public float aspect { get => asp ?? (float)Screen.width / Screen.height; set => asp = value; }
         public static Camera main => Engine.MainCamera();
@@ -277,7 +260,6 @@ namespace UnityEngine
     {
         internal readonly Type[] types;
         public RequireComponent(Type requiredComponent) { types = new[] { requiredComponent }; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) { types = new[] { requiredComponent, requiredComponent2 }; }
     }
 
     public class YieldInstruction { }
@@ -299,7 +281,6 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public virtual bool isDone { get; protected set; }
-        public virtual float progress => isDone ? 1 : 0;
         internal void Finish() => isDone = true;
     }
 
@@ -307,9 +288,6 @@ namespace UnityEngine
     {
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; } = 1 / 30f;
-        public static float unscaledDeltaTime => deltaTime;
-        public static float unscaledTime => time;
-        public static float realtimeSinceStartup => (float)Engine.clock.Elapsed.TotalSeconds;
         public static int frameCount { get; internal set; }
     }
 
@@ -339,17 +317,13 @@ namespace UnityEngine
         public static Vector3 acceleration => shake > 0 ? new Vector3(shake % 2 == 0 ? 4 : -4, 4, -1) : new Vector3(0, 0, -1);
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-        public static bool GetMouseButton(int button) => button == 0 && mouse;
         public static bool GetMouseButtonDown(int button) => button == 0 && mouse;
         internal static void EndFrame() { down.Clear(); held.Clear(); mouse = false; if (shake > 0) shake--; }
     }
 
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z, Delete = 127,
-        KeypadEnter = 271, UpArrow = 273, DownArrow, RightArrow, LeftArrow, RightShift = 303, LeftShift = 304
+        Tab = 9, Return = 13, KeypadEnter = 271, RightShift = 303, LeftShift = 304
     }
 
     public static class Resources
@@ -367,7 +341,7 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public struct Scene
     {
@@ -380,7 +354,6 @@ namespace UnityEngine.SceneManagement
         internal static void Loaded(string name) => sceneLoaded?.Invoke(new Scene { name = name }, LoadSceneMode.Single);
         public static Scene GetActiveScene() => new Scene { name = Engine.sceneName };
         public static void LoadScene(string sceneName) => Engine.RequestLoad(sceneName, null);
-        public static void LoadScene(string sceneName, LoadSceneMode mode) => Engine.RequestLoad(sceneName, null);
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
         {
             var op = new AsyncOperation();

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: NetworkDiscovery (legacy LAN discovery) over real UDP broadcast, received broadcasts handed over on the frame loop.
+// Stand-in for the Unity engine: NetworkDiscovery (legacy LAN discovery) listening for real UDP broadcasts, received broadcasts handed over on the frame loop.
 using System;
 using System.Collections.Concurrent;
 using System.Net;
@@ -12,13 +12,9 @@ namespace UnityEngine.Networking
     {
         readonly ConcurrentQueue<(string, string)> received = new ConcurrentQueue<(string, string)>();
         UdpClient udp;
-        float nextSend;
 
         public int broadcastPort = 47777;
-        public string broadcastData = "HELLO";
         public bool running { get; private set; }
-        public bool isServer { get; private set; }
-        public bool isClient { get; private set; }
 
         public bool Initialize() => !running;
 
@@ -29,7 +25,7 @@ namespace UnityEngine.Networking
             UdpClient u = udp = new UdpClient();
             u.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             u.Client.Bind(new IPEndPoint(IPAddress.Any, broadcastPort));
-            running = isClient = true;
+            running = true;
             Task.Run(async () =>
             {
                 try
@@ -46,35 +42,15 @@ namespace UnityEngine.Networking
             return true;
         }
 
-        // Sends broadcastData to the LAN every second (to the loopback network when there is no LAN).
-        public bool StartAsServer()
-        {
-            if (running) return false;
-            udp = new UdpClient { EnableBroadcast = true };
-            running = isServer = true;
-            nextSend = Time.time;
-            return true;
-        }
-
         public void StopBroadcast()
         {
             udp?.Close();
             udp = null;
-            running = isServer = isClient = false;
+            running = false;
         }
 
         protected void Update()
         {
-            if (isServer && Time.time >= nextSend)
-            {
-                nextSend = Time.time + 1f;
-                byte[] msg = Encoding.UTF8.GetBytes(broadcastData);
-                try { udp.Send(msg, msg.Length, new IPEndPoint(IPAddress.Broadcast, broadcastPort)); }
-                catch (SocketException)
-                {
-                    try { udp.Send(msg, msg.Length, new IPEndPoint(IPAddress.Parse("127.255.255.255"), broadcastPort)); } catch (SocketException) { }
-                }
-            }
             while (received.TryDequeue(out (string from, string data) b)) OnReceivedBroadcast(b.from, b.data);
         }
 

@@ -25,7 +25,6 @@ namespace UnityEngine
 
         public Color32[] GetPixels32() => (Color32[])px.Clone();
         public void SetPixels32(Color32[] colors) { Array.Copy(colors, px, Math.Min(colors.Length, px.Length)); }
-        public Color[] GetPixels() => px.Select(c => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f)).ToArray();
         public void SetPixels(Color[] colors) { SetPixels32(colors.Select(ToColor32).ToArray()); }
 
         static Color32 ToColor32(Color c) => new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
@@ -72,10 +71,7 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect, pivot = pivot, name = texture != null ? texture.name : "" };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { name = texture != null ? texture.name : "" };
     }
 
     public struct WebCamDevice
@@ -87,12 +83,10 @@ namespace UnityEngine
     public class WebCamTexture : Texture
     {
         public static WebCamDevice[] devices => new[] { new WebCamDevice { name = "Back Camera" }, new WebCamDevice { name = "Front Camera" } };
-        public string deviceName;
         public bool isPlaying { get; private set; }
 
         public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight, int requestedFPS)
         {
-            this.deviceName = deviceName ?? devices[0].name;
             w = requestedWidth > 0 ? requestedWidth : 640;
             h = requestedHeight > 0 ? requestedHeight : 480;
         }
@@ -196,7 +190,6 @@ namespace UnityEngine
 
     public class SpriteRenderer : Renderer
     {
-        public Sprite sprite;
         public Color color = Color.white;
     }
 }

@@ -71,7 +71,6 @@ namespace UnityEngine
             if (Prefs.ints.Remove(key) | store.floats.Remove(key) | store.strings.Remove(key)) Save();
         }
 
-        public static void DeleteAll() { store = new Store(); file = Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"); Save(); }
         public static void Save() { File.WriteAllText(file ?? Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"), JsonConvert.SerializeObject(Prefs)); }
     }
 
@@ -98,9 +97,8 @@ namespace UnityEngine
         static TouchScreenKeyboard last;
         public string text { get; set; }
         public bool done { get; private set; }
-        public bool active { get; set; }
 
-        public static TouchScreenKeyboard Open(string text) => last = new TouchScreenKeyboard { text = text ?? "", active = true };
+        public static TouchScreenKeyboard Open(string text) => last = new TouchScreenKeyboard { text = text ?? "" };
 
         // The console's `keyboard text`: the player types text on the last opened keyboard and presses done.
         public static void ConsoleFinish(string text)
@@ -108,13 +106,11 @@ namespace UnityEngine
             if (last == null) return;
             last.text = text;
             last.done = true;
-            last.active = false;
         }
     }
 
     public static class JsonUtility
     {
         public static T FromJson<T>(string json) => JsonConvert.DeserializeObject<T>(json);
-        public static string ToJson(object obj) => JsonConvert.SerializeObject(obj);
     }
 }

@@ -6,9 +6,8 @@ namespace UnityEngine
 {
     public class RectOffset
     {
-        public int left, right, top, bottom;
+        public int left, right, top;
         public RectOffset() { }
-        public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
     }
 
     public class CanvasGroup : Behaviour
@@ -145,24 +144,21 @@ namespace UnityEngine.UI
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
         public float spacing;
-        protected abstract bool vertical { get; }
 
-        // Stacks the active children from the top (or left) edge, each frame like the engine's layout pass.
+        // Stacks the active children from the top edge, each frame like the engine's layout pass.
         protected void LateUpdate()
         {
-            float at = vertical ? padding.top : padding.left;
+            float at = padding.top;
             foreach (Transform child in transform)
             {
                 RectTransform r = child as RectTransform;
                 if (r == null || !child.gameObject.activeSelf) continue;
                 Vector2 size = r.sizeDelta;
-                r.anchoredPosition = vertical ? new Vector2((padding.left - padding.right) / 2f, -at - size.y / 2f)
-                                              : new Vector2(at + size.x / 2f, (padding.bottom - padding.top) / 2f);
-                at += (vertical ? size.y : size.x) + spacing;
+                r.anchoredPosition = new Vector2((padding.left - padding.right) / 2f, -at - size.y / 2f);
+                at += size.y + spacing;
             }
         }
     }
 
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { protected override bool vertical => true; }
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { protected override bool vertical => false; }
+    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 }

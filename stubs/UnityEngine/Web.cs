@@ -43,7 +43,6 @@ namespace UnityEngine
     public class WWW : AsyncOperation, IDisposable
     {
         Texture2D tex;
-        public string url { get; }
         public byte[] bytes { get; private set; } = new byte[0];
         public string error { get; private set; }
         public string text => Encoding.UTF8.GetString(bytes).TrimStart('\uFEFF');
@@ -60,7 +59,6 @@ namespace UnityEngine
 
         public WWW(string url)
         {
-            this.url = url;
             Task.Run(async () =>
             {
                 try
@@ -98,11 +96,6 @@ namespace UnityEngine.Networking
         public UploadHandlerRaw(byte[] data) { this.data = data; }
     }
 
-    public class UnityWebRequestAsyncOperation : AsyncOperation
-    {
-        public UnityWebRequest webRequest { get; internal set; }
-    }
-
     public class UnityWebRequest : IDisposable
     {
         readonly Dictionary<string, string> headers = new Dictionary<string, string>();
@@ -111,30 +104,24 @@ namespace UnityEngine.Networking
         public DownloadHandler downloadHandler { get; set; }
         public UploadHandler uploadHandler { get; set; }
         public int timeout { get; set; }
-        public long responseCode { get; private set; }
         // As in the engine of this game's time, error is set only when no answer came (HTTP error codes come back as answers).
         public string error { get; private set; }
-        public bool isDone { get; private set; }
 
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
 
         public void SetRequestHeader(string name, string value) { headers[name] = value; }
 
-        public AsyncOperation Send() => SendWebRequest();
-
-        public UnityWebRequestAsyncOperation SendWebRequest()
+        public AsyncOperation Send()
         {
-            UnityWebRequestAsyncOperation op = new UnityWebRequestAsyncOperation { webRequest = this };
+            AsyncOperation op = new AsyncOperation();
             Task.Run(async () =>
             {
                 try
                 {
-                    (long code, byte[] data) = await Http.Fetch(url, method, uploadHandler?.data, headers, timeout);
-                    responseCode = code;
+                    (_, byte[] data) = await Http.Fetch(url, method, uploadHandler?.data, headers, timeout);
                     if (downloadHandler != null) downloadHandler.data = data;
                 }
                 catch (Exception e) { error = Http.Describe(e); }
-                isDone = true;
                 op.Finish();
             });
             return op;
