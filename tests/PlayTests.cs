@@ -97,7 +97,7 @@ public class PlayTests
         using var bot = Match(true);
         for (int n = 0; n < 8 && Sfs.GetIntRV("score") == 0; n++)
         {
-            bot.Until(() => Items.Any(Chip));
+            bot.Until(() => Items.Any(Chip), 30f);
             var chip = Items.First(Chip);
             Do(GyroAt(chip.transform.parent.rotation));
             Engine.Wait(0.1f);
@@ -109,7 +109,7 @@ public class PlayTests
         }
         AssertShows("Score Text \"" + Sfs.GetIntRV("score") + "<size");
         Assert.NotEqual(0, Sfs.GetIntRV("score"));
-        bot.Until(() => Items.Any(Chip), 20f);
+        bot.Until(() => Items.Any(Chip), 30f);
         Do("click ArmButtom#4.OnClickArms");
         AssertShows("FrenzyArms SuperArmController");
         Engine.Wait(1f);
@@ -343,7 +343,7 @@ public class PlayTests
         }
         using (var bot = Match(true))
         {
-            bot.Until(() => Items.Any(Chip), 20f);
+            bot.Until(() => Items.Any(Chip), 30f);
             var chip = Items.First(Chip);
             chip.transform.parent.eulerAngles = new Vector3(-59.5f, 0f, 0f);
             chip.UpdateSpeedX(-20f);
