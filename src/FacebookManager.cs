@@ -108,12 +108,12 @@ public class FacebookManager : MonoBehaviour
             }
             else
             {
-                // With a session already open, the Facebook token saved after the last successful
-                // API login is sent to the server again instead of asking for permissions.
+                // With a session already open, that session's Facebook token is sent to the server
+                // again instead of asking for permissions.
                 Debug.LogWarning(" ----- FB - O jogador tentou logar mas ele já está logado -----");
                 Debug.LogWarning(" ----- FB - Token: " + (string.IsNullOrEmpty(FB.ClientToken) ? "-" : "***") + " -----");
                 Debug.LogWarning(" ----- FB - Saved Token: " + (string.IsNullOrEmpty(StorageManager.instance.GetPlayerTokenFacebook()) ? "-" : "***") + " -----");
-                LoginFBOnAPI(StorageManager.instance.GetPlayerTokenFacebook());
+                LoginFBOnAPI(AccessToken.CurrentAccessToken.TokenString);
             }
         }
         else

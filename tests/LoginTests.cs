@@ -179,10 +179,9 @@ public class LoginTests
         AssertShows("ScreenInputFacebookNick");
         Do("click ScreenInputFacebookNick.OnClickBack");
         Engine.Wait(0.2f);
-        // Signed in already: the kept token (none, as no Facebook login reached the game) goes again, and the web API refuses it.
+        // Signed in already: this session's token goes again and leads to the nickname again.
         Do("click ScreenLoginMode.OnClickLoginFacebook");
-        Popup("ESTAMOS COM DIFICULDADE EM CONECTAR");
-        AssertShows("ScreenLoginMode");
+        AssertShows("ScreenInputFacebookNick");
 
         Start(intro: false);
         Do("click ScreenLoginMode.OnClickSignup");

@@ -99,6 +99,16 @@ public class RoomTests
         Engine.Wait(0.3f);
     }
 
+    // The bot says SIM to TESTER01's invite and joins the room, as the invited phone does.
+    static void AcceptsInvite(Bot b)
+    {
+        var yes = Obj("n", "TESTER01");
+        yes.PutBool("a", true);
+        b.Ext("answer", yes);
+        b.Ext("joinPrivate", Obj("r", RoomName));
+        b.Until(() => Room.players.Any(p => p.nameText.text == b.sfs.MySelf.Name));
+    }
+
     static bool Ready(int slot) => Room.players[slot].readyIcon.gameObject.activeSelf;
 
     static void Popup(string message)
@@ -119,8 +129,12 @@ public class RoomTests
             Popup("Esse aparelho não possui giroscópio");
         }
         finally { Environment.SetEnvironmentVariable("GYROSCOPE", null); }
-        using var b2 = Joins("TESTER02");
-        using var b3 = Joins("tester05");
+        using var b2 = Free("TESTER02");
+        using var b3 = Free("tester05");
+        InviteBoth();
+        AcceptsInvite(b2);
+        AcceptsInvite(b3);
+        Until(() => Slots == "TESTER01,TESTER02,tester05,-", "accepted invites wait no more");
         AssertShows("Start Button[OnClickStart]");
         Assert.DoesNotContain("Ready Button", Show());
         Assert.Contains("Amount Text \"<size=40>x</size>3\"", Show());
@@ -132,7 +146,7 @@ public class RoomTests
         Assert.True(Room.players[0].masterIcon.gameObject.activeSelf);
         Do("click SnippetRoomPlayer#3.OnClickKick");
         b3.Until(() => b3.events.Contains("userExitRoom"));
-        Until(() => Room.players[2].isEmpty, "kicked slot emptied");
+        Until(() => Slots == "TESTER01,TESTER02,-,-", "kicked slot emptied");
         b2.Ext("ready", null, true);
         Until(() => !Ready(1), "TESTER02 not ready any more");
         Do("click ScreenRoom.OnClickStart");
@@ -290,18 +304,14 @@ public class RoomTests
         using var b5 = Free("tester05");
         InviteBoth();
         Until(() => Slots == "TESTER01,W,W,-", "two invites wait");
-        using var b3 = Joins("TESTER03");
-        Until(() => Slots == "TESTER01,TESTER03,W,W", "a player before the waiting slots");
-        using var b4 = Joins("TESTER04");
-        Until(() => Slots == "TESTER01,TESTER03,TESTER04,W", "waiting slots only where room is left");
-        b3.Ext("exitRoom");
-        Until(() => Slots == "TESTER01,TESTER04,W,W", "a player left: the invites wait again");
-        b4.Ext("exitRoom");
-        Until(() => Slots == "TESTER01,W,W,-", "both left");
+        AcceptsInvite(b5);
+        Until(() => Slots == "TESTER01,tester05,W,-", "a player before the waiting slot");
+        b5.Ext("exitRoom");
+        Until(() => Slots == "TESTER01,W,-,-", "a player left: only the pending invite waits");
         Do("click SnippetRoomPlayer#4.OnClickSlot");
         AssertShows("Name Text \"tester05\"");
         Do("click SnippetFriend.OnClickAdd", "click ScreenFriendsPlay.OnClickBack");
-        Assert.Equal("TESTER01,W,W,W", Slots);
+        Assert.Equal("TESTER01,W,W,-", Slots);
     }
 
     [Fact]

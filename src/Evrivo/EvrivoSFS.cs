@@ -116,6 +116,10 @@ namespace Evrivo
                 case "userEnterRoom":
                     User userEnter = (User)data["user"];
                     Debug.Log("[EvrivoSFS.OnEventResponse:userEnterRoom] " + userEnter.Name);
+                    // Only invited players join a private room, so each one who enters answers a
+                    // pending invite (an offline invite accepted from the menu sends no answer).
+                    if (RoomController.Instance != null)
+                        RoomController.Instance.screenRoom.SetNotWaitingLastSnippet();
                     OnRoomUserListUpdate(UserList);
                     break;
                 case "userExitRoom":
@@ -290,7 +294,8 @@ namespace Evrivo
                         ScreenFriendsPlay.Instance.UpdatePlayerRequest(playerIdGlobal);
                     }
 
-                    // A refusal only affects the room screen when that screen is open.
+                    // A refusal only affects the room screen when that screen is open; an acceptance is
+                    // counted when the player enters the room.
                     if (RoomController.Instance != null && !hasAccept)
                     {
                         RoomController.Instance.screenRoom.SetNotWaitingLastSnippet();
