@@ -18,7 +18,7 @@ public static class Prefabs
     {
         foreach (var v in Views) Engine.RegisterResource(v, () => Build(v));
         foreach (ItemType t in Enum.GetValues(typeof(ItemType))) Engine.RegisterResource("Items/" + t, () => ItemPrefab(t));
-        Engine.RegisterResource("PropertiesData", () => { var p = ScriptableObject.CreateInstance<PropertiesData>(); p.GAME_VERSION = VersionController.VERSION; return p; });
+        Engine.RegisterResource("PropertiesData", () => ScriptableObject.CreateInstance<PropertiesData>());
         Engine.RegisterResource("AudioMixer", () => new AudioMixer());
     }
 
@@ -248,8 +248,9 @@ public static class Prefabs
             case "PopupInviteType":
                 {
                     r = Rt(name);
-                    Btn(r, "ByMessage", OnClickByMessage, "POR MENSAGEM");
-                    Btn(r, "ByName", OnClickByName, "POR NOME");
+                    var w = r.gameObject.AddComponent<InviteTypeButtons>();
+                    w.byMessage = Btn(r, "ByMessage", null, "POR MENSAGEM");
+                    w.byName = Btn(r, "ByName", null, "POR NOME");
                     return r.gameObject;
                 }
             case "ScreenSearchUser":
@@ -378,9 +379,18 @@ public static class Prefabs
         return null;
     }
 
-    // The popup's buttons act on the friends screen it was opened over.
-    static void OnClickByMessage() => UnityEngine.Object.FindObjectOfType<ScreenFriends>().OnClickByMessage();
-    static void OnClickByName() => UnityEngine.Object.FindObjectOfType<ScreenFriends>().OnClickByName();
+    // The popup's buttons are wired, as it opens, to the friends screen it was opened over.
+    class InviteTypeButtons : MonoBehaviour
+    {
+        public Button byMessage, byName;
+
+        void Awake()
+        {
+            var s = FindObjectOfType<ScreenFriends>();
+            byMessage.onClick.AddListener(s.OnClickByMessage);
+            byName.onClick.AddListener(s.OnClickByName);
+        }
+    }
 
     public static SnippetPlayerRanking RankingRow(Transform parent, string name)
     {

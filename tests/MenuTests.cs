@@ -162,7 +162,7 @@ public class MenuTests
         other.Reply("f_remove");
         Until(() => !Show().Contains("PEDIDOS DE AMIZADE"));
         Do("click PopupMessage.OnClickNo", "click ScreenFriends.OnClickInviteFriend");
-        AssertShows("POR MENSAGEM");
+        AssertShows("Button[OnClickByMessage]");
         var output = Console.Out;
         var printed = new StringWriter();
         Console.SetOut(printed);
@@ -185,7 +185,7 @@ public class MenuTests
         using var friend = new Bot("TESTER04");
         Do("click ScreenMainMenu.OnClickFriends");
         Engine.Wait(0.3f);
-        Do("click ScreenFriends.OnClickByName");
+        Do("click ScreenFriends.OnClickInviteFriend", "click ScreenFriends.OnClickByName");
         AssertShows("ScreenSearchUser");
         Do("click ScreenSearchUser.OnClickInviteFriend");
         Assert.Equal(Color.red, UnityEngine.Object.FindObjectOfType<ScreenSearchUser>().inputNickname.image.color);
