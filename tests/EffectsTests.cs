@@ -27,7 +27,8 @@ public class EffectsTests : IDisposable
         using var udp = new UdpClient { EnableBroadcast = true };
         var msg = Encoding.UTF8.GetBytes("Sala7");
         udp.Send(msg, msg.Length, new IPEndPoint(IPAddress.Loopback, discovery.broadcastPort));
-        Engine.Wait(0.3f);
+        // The pool task that receives it may be slow on a busy machine: frames run until both handlers have it.
+        for (int i = 0; i < 50 && got.Count < 2; i++) Engine.Wait(0.1f);
         Assert.Equal(new[] { "1 Sala7", "2 Sala7 127.0.0.1" }, got);
         // A broadcast on the LAN, sent again while none arrives (UDP may drop it), as the discovery server does.
         msg = Encoding.UTF8.GetBytes("Sala8");
