@@ -238,8 +238,8 @@ public class EndGameController : MonoBehaviour
              delegate () {
                 ServerManager.Instance.ResendSignupEmail(delegate (string response) {
                     // The server reply is read as a JSON boolean saying whether the email was
-                    // resent.
-                    if (Newtonsoft.Json.JsonConvert.DeserializeObject<bool>(response)) {
+                    // resent; anything else, or no answer, is an error.
+                    if (bool.TryParse(response, out bool resent) && resent) {
                         var popupMessage = PopupManager.instance.OpenPopup("PopupMessage");
                         popupMessage.GetComponent<PopupMessage>().Configure("EMAIL", "O e-mail foi reenviado.", delegate () {
                             PopupManager.instance.ClosePopup(false);

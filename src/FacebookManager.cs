@@ -220,7 +220,7 @@ public class FacebookManager : MonoBehaviour
 
                         ServerManager.Instance.SendOneSignalPlayerId(Globals.playerOneSignalId, (response2) =>
                         {
-                            OneSignalMessageModel responseOneSignal = JsonConvert.DeserializeObject<OneSignalMessageModel>(response2);
+                            OneSignalMessageModel responseOneSignal = string.IsNullOrEmpty(response2) ? null : JsonConvert.DeserializeObject<OneSignalMessageModel>(response2);
 
                             UnityEngine.SceneManagement.SceneManager.LoadScene("Menu");
                         });

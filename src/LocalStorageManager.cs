@@ -49,6 +49,7 @@ public class LocalStorageManager : MonoBehaviour
             Debug.LogError("[SFSManager.LoadFromStreamingAssets] Não foi possível carregar do Streaming Assets o arquivo " + fullFilePath);
             Debug.LogError(ex);
         }
+        www.Dispose();
 
         callback(result);
         yield return null;

@@ -63,6 +63,11 @@ public class PopupManager : MonoBehaviour
             // Fades the backdrop in to about 70% alpha.
             canvasPopup.GetComponentInChildren<UnityEngine.UI.Image>().DOFade(0.7059f, 0.5f);
         }
+        else if (popupStack.Count == 0)
+        {
+            // The last popup's close is still fading the backdrop out: it fades in again.
+            canvasPopup.GetComponentInChildren<UnityEngine.UI.Image>().DOFade(0.7059f, 0.5f);
+        }
 
         if (popupStack.Count > 0) {
             // Hides the previous popup rather than destroying it, so ClosePopup can show it again.

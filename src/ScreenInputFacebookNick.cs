@@ -60,7 +60,7 @@ public class ScreenInputFacebookNick : MonoBehaviour
                                 Globals.tryLaterToSetOneSignalId = false;
                                 ServerManager.Instance.SendOneSignalPlayerId(Globals.playerOneSignalId, (response2) =>
                                 {
-                                    OneSignalMessageModel messageModel = JsonConvert.DeserializeObject<OneSignalMessageModel>(response2);
+                                    OneSignalMessageModel messageModel = string.IsNullOrEmpty(response2) ? null : JsonConvert.DeserializeObject<OneSignalMessageModel>(response2);
                                     UnityEngine.SceneManagement.SceneManager.LoadScene("Menu");
                                 });
                             }

@@ -21,6 +21,10 @@ public class ScreenRanking : MonoBehaviour {
     public SnippetPlayerRanking playerSnippetYou;
     public Button btGeneralOn, btGeneralOff, btFriendsOn, btFriendsOff;
     bool showingGeneral;
+    /// <summary>
+    /// Counts the ranking requests; an answer that a later tab click has overtaken is dropped.
+    /// </summary>
+    int rankingRequest;
 
     /// <summary>
     /// OnClickGeneral runs first while showingGeneral is false, so it loads the general list; the
@@ -36,7 +40,7 @@ public class ScreenRanking : MonoBehaviour {
 
     /// <summary>
     /// Counts down one minute per tick from timeUntilEnd and stops at zero. Each ranking load
-    /// starts another copy, and all copies write the title.
+    /// stops the copy before it and starts another.
     /// </summary>
     IEnumerator UpdateTime() {
         int counter = 0;
@@ -94,13 +98,15 @@ public class ScreenRanking : MonoBehaviour {
         btFriendsOn.gameObject.SetActive(false);
         ClearRanking();
 
+        int request = ++rankingRequest;
         ServerManager.Instance.GetRanking(Globals.playerId, (string response) => {
+            if (request != rankingRequest)
+                return;
             Ranking rankingYou = null;
             Ranking.RankingSemanal ranking = JsonConvert.DeserializeObject<Ranking.RankingSemanal>(response);
-            // Difference between UTC and local time in minutes, added to the end time the server
-            // returns; the friends list does not apply it.
-            double delta = (System.DateTime.UtcNow - System.DateTime.Now).TotalMinutes;
-            timeUntilEnd = ranking.TempoFim + (long)delta;
+            // The server sends the minutes left, which no time zone changes.
+            timeUntilEnd = ranking.TempoFim;
+            StopAllCoroutines();
             StartCoroutine(UpdateTime());
 
             if (ranking.ListaRanking.Count == 0) {
@@ -193,12 +199,15 @@ public class ScreenRanking : MonoBehaviour {
         btFriendsOn.gameObject.SetActive(true);
         ClearRanking();
 
-        // Same handling as the general list, except the end time is used without the time-zone
-        // offset.
+        // Same handling as the general list.
+        int request = ++rankingRequest;
         ServerManager.Instance.GetRankingFriends(Globals.playerId, (string response) => {
+            if (request != rankingRequest)
+                return;
             Ranking rankingYou = null;
             Ranking.RankingSemanal ranking = JsonConvert.DeserializeObject<Ranking.RankingSemanal>(response);
             timeUntilEnd = ranking.TempoFim;
+            StopAllCoroutines();
             StartCoroutine(UpdateTime());
 
             if (ranking.ListaRanking.Count == 0) {
@@ -281,8 +290,9 @@ public class ScreenRanking : MonoBehaviour {
             GameObject p = PopupManager.instance.OpenPopup("PopupMessage");
             p.GetComponent<PopupMessage>().Configure("ATIVAÇÃO", "DESEJA REENVIAR O E-MAIL DE ATIVAÇÃO DO CADASTRO?", () => {
                 ServerManager.Instance.ResendSignupEmail((string response) => {
-                    // The response is a JSON boolean; false shows the error popup.
-                    bool success = JsonConvert.DeserializeObject<bool>(response);
+                    // The response is a JSON boolean; false, anything else or no answer shows the
+                    // error popup.
+                    bool success = bool.TryParse(response, out bool resent) && resent;
                     if (success) {
                         GameObject popup = PopupManager.instance.OpenPopup("PopupMessage");
                         popup.GetComponent<PopupMessage>().Configure("EMAIL", "O e-mail foi reenviado.", () => {

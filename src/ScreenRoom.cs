@@ -206,7 +206,7 @@ public class ScreenRoom : MonoBehaviour
 
     /// <summary>
     /// A count of zero or less hides the count and shows the dashed placeholder; a positive count
-    /// shows the count but leaves the placeholder as it was.
+    /// shows the count and hides the placeholder.
     /// </summary>
     public void UpdateArmCount(int armIndex, int amount) {
         if(amount <=0) {
@@ -214,6 +214,7 @@ public class ScreenRoom : MonoBehaviour
             tracejadosList[armIndex].gameObject.SetActive(true);
         }else {
             textArmAmount[armIndex].transform.parent.gameObject.SetActive(true);
+            tracejadosList[armIndex].gameObject.SetActive(false);
         }        
 
         // The text is set even when hidden, e.g. amount 3 shows a smaller "x" followed by 3.

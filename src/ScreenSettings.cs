@@ -58,8 +58,8 @@ public class ScreenSettings : MonoBehaviour
     public void OnClickResendEmail() {
         AudioManager.PlayClick();
         ServerManager.Instance.ResendSignupEmail((response) => {
-            // The response is read as a JSON boolean; anything else throws inside the callback.
-            var desserializedJson = JsonConvert.DeserializeObject<bool>(response);
+            // The response is read as a JSON boolean; anything else, or no answer, is an error.
+            var desserializedJson = bool.TryParse(response, out bool resent) && resent;
             if(desserializedJson) {
                 GameObject popup = PopupManager.instance.OpenPopup("PopupMessage");
                 popup.GetComponent<PopupMessage>().Configure("EMAIL", "O e-mail foi reenviado.", () => {

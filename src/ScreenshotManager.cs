@@ -54,6 +54,7 @@ public class ScreenshotManager
                 yield return www;
 
                 Sprite newSprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), Vector2.zero);
+                www.Dispose();
 
                 screenshots.Add(newSprite);
             }

@@ -95,12 +95,12 @@ public class ServerManager : MonoBehaviour
                 {
                     string result = request.downloadHandler.text;
 
-                    // The API returns JSON encoded again as a string, so backslash escapes are
-                    // removed and the outer quotes trimmed. For example, "{\"a\":1}" becomes
-                    // {"a":1}.
+                    // The API returns JSON encoded again as a string, so its escapes are undone and
+                    // the outer quotes trimmed. For example, "{\"a\":\"b\\\"c\"}" becomes
+                    // {"a":"b\"c"}.
                     if (result.IndexOf("\\") > -1)
                     {
-                        result = result.Replace("\\", string.Empty);
+                        result = System.Text.RegularExpressions.Regex.Unescape(result);
                     }
 
                     // When any quote is present, the first character is dropped; then, when a
@@ -124,6 +124,7 @@ public class ServerManager : MonoBehaviour
             }
             else
                 callback(null);
+            request.Dispose();
         }
         else
         {
@@ -174,6 +175,7 @@ public class ServerManager : MonoBehaviour
         yield return www;
 
         Sprite sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));
+        www.Dispose();
 
         callback(sprite);
     }

@@ -38,7 +38,8 @@ public class SnippetPlayerRanking : MonoBehaviour
         {
             ServerManager.Instance.GetPictureFromUrl(foto, (pic) =>
             {
-                imageAvatar.sprite = pic; ;
+                if (imageAvatar)
+                    imageAvatar.sprite = pic; ;
             });
         }
     }

@@ -55,6 +55,8 @@ public class SnippetRoomPlayer : MonoBehaviour
                 }
             });
 
+            avatarImage.transform.parent.gameObject.SetActive(true);
+            avatarBorder.gameObject.SetActive(true);
             bonecoImage.gameObject.SetActive(false);
         }
 

@@ -72,5 +72,6 @@ public static class VersionController
 
             callback(false);
         }
+        request.Dispose();
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -160,6 +161,11 @@ public class LoginTests
         Do("type ScreenSignup.inputSignupEmail ana.souza@mail.example", "click ScreenSignup.OnClickSignup");
         Popup("CONTA FACEBOOK. VOCÊ RECEBERÁ NO E-MAIL \\nana.souza@mail.example\\n");
         Assert.Contains("ScreenSignup ", Show());
+        // A quote in the nickname comes back escaped in the web API's answers.
+        Do("type ScreenSignup.inputSignupNickname Zé\"Rei", "type ScreenSignup.inputSignupEmail zerei@mail.example", "click ScreenSignup.OnClickSignup");
+        Popup("CADASTRO FEITO");
+        Do("type ScreenLogin.inputLoginNickname Zé\"Rei", "type ScreenLogin.inputLoginPassword 123456", "click ScreenLogin.OnClickLogin");
+        Menu("Zé\"Rei");
     }
 
     [Fact]
@@ -219,8 +225,26 @@ public class LoginTests
         Do("type ScreenInputFacebookNick.inputInsertNickname TESTER01", "click ScreenInputFacebookNick.OnClickFacebook");
         Popup("APELIDO JÁ CADASTRADO");
         Do("type ScreenInputFacebookNick.inputInsertNickname ab", "click ScreenInputFacebookNick.OnClickFacebook");
-        Popup("\"NOME INVÁLIDO: USE DE 3 A 20 LETRAS");
+        Popup("\"NOME INVÁLIDO: USE DE 3 A 20 CARACTERES");
         Assert.Contains("ScreenInputFacebookNick", Show());
+        // A push id kept for later goes once the account exists; the web API is down by then, and the menu still loads.
+        Globals.tryLaterToSetOneSignalId = true;
+        var down = new Thread(() =>
+        {
+            // The store is held from the account's creation, so the registration waits until the web API stops.
+            if (!SpinWait.SpinUntil(() => { Monitor.Enter(Store.Sync); if (Store.ByNickname("Diego") != null) return true; Monitor.Exit(Store.Sync); return false; }, 10000)) return;
+            SpinWait.SpinUntil(() => Globals.playerId != 0, 5000);
+            Thread.Sleep(300);
+            WebApi.Stop();
+            Monitor.Exit(Store.Sync);
+        });
+        down.Start();
+        try
+        {
+            Do("type ScreenInputFacebookNick.inputInsertNickname Diego", "click ScreenInputFacebookNick.OnClickFacebook");
+            Menu("Diego");
+        }
+        finally { down.Join(); WebApi.Start(WebPort); }
     }
 
     [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using Evrivo;
 using Sfs2X.Entities.Data;
@@ -291,25 +292,42 @@ public class MenuTests
 
     static SnippetPlayerRanking[] Rows(ScreenRanking r) => r.scrollviewContent.GetComponentsInChildren<SnippetPlayerRanking>();
 
+    // The countdowns running on the ranking screen: the engine's coroutines that it owns.
+    static int Countdowns(ScreenRanking r) =>
+        ((System.Collections.IEnumerable)typeof(Engine).GetField("routines", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Cast<Coroutine>()
+            .Count(c => typeof(Coroutine).GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(c) == r);
+
     [Fact]
     public void Ranking_OwnRowFilteredPinnedEmptyAndGuestTextsAndCountdownArithmetic()
     {
         Start();
         lock (Store.Sync)
             for (int i = 0; i < 44; i++) Store.Accounts.Add(new Account { Id = 100 + i, IdGlobal = 300 + i, Nickname = "top" + i, Avatar = "", WeeklyPoints = 5000 - i });
+        // A phone three hours behind UTC counts down the same minutes.
+        string tz = Environment.GetEnvironmentVariable("TZ");
+        Environment.SetEnvironmentVariable("TZ", "America/Sao_Paulo");
+        TimeZoneInfo.ClearCachedData();
         Login("tester06", "TEST_PASSWORD_2");
         Do("click ScreenMainMenu.OnClickRanking");
         var r = UnityEngine.Object.FindObjectOfType<ScreenRanking>();
         Until(() => Rows(r).Length == 49);
+        Environment.SetEnvironmentVariable("TZ", tz);
+        TimeZoneInfo.ClearCachedData();
         Assert.Equal("50º tester06", r.playerSnippetYou.textPosition.text + " " + r.playerSnippetYou.textName.text);
         Assert.DoesNotContain(Rows(r), s => s.textName.text == "tester06");
         var m = Regex.Match(r.textTitle.text, "^FALTAM (?:([1-9]\\d*) DIAS )?(\\d+)h (\\d+)MIN$");
         Assert.True(m.Success, r.textTitle.text);
         int d = m.Groups[1].Success ? int.Parse(m.Groups[1].Value) : 0, h = int.Parse(m.Groups[2].Value), min = int.Parse(m.Groups[3].Value);
         var web = new System.Net.Http.HttpClient().PostAsync("http://127.0.0.1:" + WebPort + "/api/ranking/", new System.Net.Http.StringContent("{\"IdUsuario\":6}")).Result.Content.ReadAsStringAsync().Result;
-        long end = (long)Newtonsoft.Json.Linq.JObject.Parse(Newtonsoft.Json.JsonConvert.DeserializeObject<string>(web))["TempoFim"] + (long)(DateTime.UtcNow - DateTime.Now).TotalMinutes;
+        long end = (long)Newtonsoft.Json.Linq.JObject.Parse(Newtonsoft.Json.JsonConvert.DeserializeObject<string>(web))["TempoFim"];
         Assert.True(h < 24 && min < 60, r.textTitle.text);
         Assert.InRange(d * 1440 + h * 60 + min, end - 1, end);
+        // Friends, then general again before the friends' answer: the general list alone, with one countdown.
+        Engine.Command("click ScreenRanking.OnClickFilterFriends");
+        Engine.Command("click ScreenRanking.OnClickGeneral");
+        Engine.Wait(1f);
+        Assert.Equal(49, Rows(r).Length);
+        Assert.Equal(1, Countdowns(r));
         Do("click ScreenRanking.OnClickFilterFriends");
         Until(() => Rows(r).Length == 1 && Rows(r)[0].textName.text == "tester06");
         Assert.Equal("1º", r.playerSnippetYou.textPosition.text);

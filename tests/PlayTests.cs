@@ -273,6 +273,12 @@ public class PlayTests
             third.Until(() => third.events.Contains("roomJoin"));
             Send(third, "a", Part(1, 1, 0, new float[50], third.sfs.MySelf.Id));
             Assert.NotNull(Voice(third));
+            // Two phones' frames with the same number stay apart, and one's end leaves the other's waiting.
+            Send(third, "a", Part(4, 2, 0, new float[10], third.sfs.MySelf.Id));
+            Send(bot, "a", Part(4, 2, 0, new float[20], bot.sfs.MySelf.Id), Part(4, 2, 1, new float[5], bot.sfs.MySelf.Id));
+            Assert.Equal(25, Voice(bot).clip.samples);
+            Send(third, "a", Part(4, 2, 1, new float[7], third.sfs.MySelf.Id));
+            Assert.Equal(17, Voice(third).clip.samples);
             third.Ext("exitRoom");
             bot.Until(() => Voice(third) == null);
         }

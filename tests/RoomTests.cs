@@ -312,6 +312,9 @@ public class RoomTests
         AssertShows("Name Text \"tester05\"");
         Do("click SnippetFriend.OnClickAdd", "click ScreenFriendsPlay.OnClickBack");
         Assert.Equal("TESTER01,W,W,-", Slots);
+        // The slot that showed tester05's figure shows the next player's picture.
+        using var b3 = Joins("TESTER03");
+        Assert.True(Room.players[1].avatarImage.transform.parent.gameObject.activeSelf && Room.players[1].avatarBorder.gameObject.activeSelf);
     }
 
     [Fact]

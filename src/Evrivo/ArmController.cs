@@ -41,7 +41,7 @@ namespace Evrivo
 
         IEnumerator ShootRoutine(Vector3 direction, int arm)
         {
-            var target = direction * 15f;
+            var target = gameCamera.transform.position + direction * 15f;
             
             arms[arm].animator.SetTrigger("Shot");
        

@@ -3,8 +3,8 @@ using UnityEngine;
 namespace Evrivo
 {
     /// <summary>
-    /// Resets any arm whose animator reaches the floor. The collider must sit under both an
-    /// Animator and an ArmController, or this throws a null reference.
+    /// Resets any arm whose animator reaches the floor. Colliders outside an ArmController are
+    /// ignored.
     /// </summary>
     public class FloorCollider : MonoBehaviour
     {
@@ -12,6 +12,8 @@ namespace Evrivo
         {
             var anim = other.GetComponentInParent<Animator>();
             var armController = other.GetComponentInParent<ArmController>();
+            if (armController == null)
+                return;
             armController.arms.ForEach(arm =>
                 {
                     if (arm.animator == anim)

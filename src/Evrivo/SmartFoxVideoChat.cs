@@ -273,10 +273,12 @@ namespace Evrivo {
             float[] samples = obj.GetFloatArray("d");
             if (samples == null)
                 return;
-            int frameID = obj.GetByte("fi");
+            // Each phone numbers its own frames, so the sender is part of the key.
+            int owner = obj.ContainsKey("i") ? obj.GetInt("i") : 0;
+            int frameID = obj.GetByte("fi") + (owner << 8);
             int partsCount = obj.GetInt("p");
             if (!receivedAudioFrames.ContainsKey(frameID))
-                receivedAudioFrames.Add(frameID, new Frame<float>(partsCount, obj.ContainsKey("i") ? obj.GetInt("i") : 0));
+                receivedAudioFrames.Add(frameID, new Frame<float>(partsCount, owner));
             Frame<float> frame = receivedAudioFrames[frameID];
             if (frame.parts.Count != partsCount)
                 return;
@@ -285,7 +287,7 @@ namespace Evrivo {
                 WebCamService.PlayMicrophoneData(frame.GetData(), frame.owner);
                 receivedAudioFrames.Remove(frameID);
                 receivedAudioFrames.Keys.ToList().ForEach(k => {
-                    if (receivedAudioFrames[k].creationTime <= frame.creationTime)
+                    if (receivedAudioFrames[k].owner == frame.owner && receivedAudioFrames[k].creationTime <= frame.creationTime)
                         receivedAudioFrames.Remove(k);
                 });
             }

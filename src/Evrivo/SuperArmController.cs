@@ -17,9 +17,8 @@ namespace Evrivo
 
         private IEnumerator ShootRoutine()
         {
-            // DOLookAt takes a world position, so this offset is used as a point measured from the
-            // world origin.
-            var dir = gameCamera.transform.forward*15f + gameCamera.transform.up * 5f;
+            // DOLookAt takes a world position, so the offset is added to the camera's position.
+            var dir = gameCamera.transform.position + gameCamera.transform.forward*15f + gameCamera.transform.up * 5f;
 
             for (int i=0; i<arms.Count; i++)
             {
@@ -38,8 +37,9 @@ namespace Evrivo
                         arms[temp].root.DOLocalRotate(Vector3.zero, 0.1f).SetEase(Ease.InOutQuad);
                         arms[temp].root.DOLocalMove(arms[temp].ORIGIN_POS, 0.1f, false).SetEase(Ease.InOutQuad).OnComplete(() =>
                         {
-                            // Called once per arm, so HideArms runs arms.Count times per shot.
-                            HideArms();
+                            // The last arm fires last and so returns last: the arms hide once, after it.
+                            if (temp == arms.Count - 1)
+                                HideArms();
                         });
                     }));
                 });

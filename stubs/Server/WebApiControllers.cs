@@ -152,12 +152,11 @@ static class Controllers
         a.Id, IdGlobalGames = a.IdGlobal, IdLandeLio = a.IdGlobal, Apelido = a.Nickname, a.Email, Avatar = a.Avatar ?? "", Convidado = a.Guest
     };
 
-    // Nicknames travel inside the doubly encoded answers, whose backslashes CallWebAPI drops: plain characters only.
     static string NickError(string nick)
     {
         if (Store.ByNickname(nick ?? "") != null) return "Este apelido já está cadastrado";
-        if (string.IsNullOrEmpty(nick) || nick.Length < 3 || nick.Length > 20 || !nick.All(ch => char.IsLetterOrDigit(ch) || "._-".Contains(ch)))
-            return "Nome inválido: use de 3 a 20 letras, números, ponto, hífen ou sublinhado";
+        if (string.IsNullOrEmpty(nick) || nick.Length < 3 || nick.Length > 20)
+            return "Nome inválido: use de 3 a 20 caracteres";
         return null;
     }
 
