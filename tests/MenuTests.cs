@@ -307,12 +307,19 @@ public class MenuTests
         string tz = Environment.GetEnvironmentVariable("TZ");
         Environment.SetEnvironmentVariable("TZ", "America/Sao_Paulo");
         TimeZoneInfo.ClearCachedData();
-        Login("tester06", "TEST_PASSWORD_2");
-        Do("click ScreenMainMenu.OnClickRanking");
-        var r = UnityEngine.Object.FindObjectOfType<ScreenRanking>();
-        Until(() => Rows(r).Length == 49);
-        Environment.SetEnvironmentVariable("TZ", tz);
-        TimeZoneInfo.ClearCachedData();
+        ScreenRanking r;
+        try
+        {
+            Login("tester06", "TEST_PASSWORD_2");
+            Do("click ScreenMainMenu.OnClickRanking");
+            r = UnityEngine.Object.FindObjectOfType<ScreenRanking>();
+            Until(() => Rows(r).Length == 49);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("TZ", tz);
+            TimeZoneInfo.ClearCachedData();
+        }
         Assert.Equal("50º tester06", r.playerSnippetYou.textPosition.text + " " + r.playerSnippetYou.textName.text);
         Assert.DoesNotContain(Rows(r), s => s.textName.text == "tester06");
         var m = Regex.Match(r.textTitle.text, "^FALTAM (?:([1-9]\\d*) DIAS )?(\\d+)h (\\d+)MIN$");
