@@ -130,33 +130,33 @@ public class ScreenRanking : MonoBehaviour {
                 textEmpty.SetActive(false);
                 // Keeps every other player, and keeps the local player only when Posicao is not
                 // zero.
-                List<Ranking> removedPlayer = new List<Ranking>();
+                List<Ranking> filteredList = new List<Ranking>();
                 for (int i = 0; i < ranking.ListaRanking.Count; i++) {
                     if (ranking.ListaRanking[i].IdUsuario != Globals.playerId) {
-                        removedPlayer.Add(ranking.ListaRanking[i]);
+                        filteredList.Add(ranking.ListaRanking[i]);
                         continue;
                     }
                     if (ranking.ListaRanking[i].Posicao == 0) {
                         continue;
                     }
-                    removedPlayer.Add(ranking.ListaRanking[i]);
+                    filteredList.Add(ranking.ListaRanking[i]);
                 }
-                for (int i = 0; i < removedPlayer.Count; i++) {
-                    if (removedPlayer[i].IdUsuario == Globals.playerId) {
-                        rankingYou = removedPlayer[i];
+                for (int i = 0; i < filteredList.Count; i++) {
+                    if (filteredList[i].IdUsuario == Globals.playerId) {
+                        rankingYou = filteredList[i];
                         if (!Globals.playerIsGuest) {
                             // When the local player is the 50th and last entry, the list row is
                             // skipped; the pinned row below still shows that player.
-                            if (i == removedPlayer.Count - 1 && i == 49) {
+                            if (i == filteredList.Count - 1 && i == 49) {
                                 continue;
                             }
                             GameObject go = Instantiate(prefabSnippetPlayerRanking, scrollviewContent);
-                            go.GetComponent<SnippetPlayerRanking>().Configure(removedPlayer[i]);
+                            go.GetComponent<SnippetPlayerRanking>().Configure(filteredList[i]);
                             go.transform.localScale = Vector3.one;                            
                         }
                     } else {
                         GameObject go = Instantiate(prefabSnippetPlayerRanking, scrollviewContent);
-                        go.GetComponent<SnippetPlayerRanking>().Configure(removedPlayer[i]);
+                        go.GetComponent<SnippetPlayerRanking>().Configure(filteredList[i]);
                         go.transform.localScale = Vector3.one;
                     }
                 }
@@ -228,31 +228,31 @@ public class ScreenRanking : MonoBehaviour {
                 }
             } else {
                 textEmpty.SetActive(false);
-                List<Ranking> removedPlayer = new List<Ranking>();
+                List<Ranking> filteredList = new List<Ranking>();
                 for (int i = 0; i < ranking.ListaRanking.Count; i++) {
                     if (ranking.ListaRanking[i].IdUsuario != Globals.playerId) {
-                        removedPlayer.Add(ranking.ListaRanking[i]);
+                        filteredList.Add(ranking.ListaRanking[i]);
                         continue;
                     }
                     if (ranking.ListaRanking[i].Posicao == 0) {
                         continue;
                     }
-                    removedPlayer.Add(ranking.ListaRanking[i]);
+                    filteredList.Add(ranking.ListaRanking[i]);
                 }
-                for (int i = 0; i < removedPlayer.Count; i++) {
-                    if (removedPlayer[i].IdUsuario == Globals.playerId) {
-                        rankingYou = removedPlayer[i];
+                for (int i = 0; i < filteredList.Count; i++) {
+                    if (filteredList[i].IdUsuario == Globals.playerId) {
+                        rankingYou = filteredList[i];
                         if (!Globals.playerIsGuest) {
-                            if (i == removedPlayer.Count - 1 && i == 49) {
+                            if (i == filteredList.Count - 1 && i == 49) {
                                 continue;
                             }
                             GameObject go = Instantiate(prefabSnippetPlayerRanking, scrollviewContent);
-                            go.GetComponent<SnippetPlayerRanking>().Configure(removedPlayer[i]);
+                            go.GetComponent<SnippetPlayerRanking>().Configure(filteredList[i]);
                             go.transform.localScale = Vector3.one;
                         }
                     } else {
                         GameObject go = Instantiate(prefabSnippetPlayerRanking, scrollviewContent);
-                        go.GetComponent<SnippetPlayerRanking>().Configure(removedPlayer[i]);
+                        go.GetComponent<SnippetPlayerRanking>().Configure(filteredList[i]);
                         go.transform.localScale = Vector3.one;
                     }
                 }

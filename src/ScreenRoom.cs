@@ -268,8 +268,8 @@ public class ScreenRoom : MonoBehaviour
         }
         else {
             if(Globals.playerIsGuest) {
-                GameObject popup2 = PopupManager.instance.OpenPopup("PopupMessage");
-                popup2.GetComponent<PopupMessage>().Configure("ERRO!", "Você precisa ativar o seu cadastro antes de poder colocar os códigos promocionais", () => {
+                GameObject popup = PopupManager.instance.OpenPopup("PopupMessage");
+                popup.GetComponent<PopupMessage>().Configure("ERRO!", "Você precisa ativar o seu cadastro antes de poder colocar os códigos promocionais", () => {
                     PopupManager.instance.ClosePopup();
                 }, "OK");
             }

@@ -264,8 +264,8 @@ namespace Evrivo
                     string roomName = obj.GetUtfString("r");
                     Debug.Log("[FriendsSFS.OnExtensionResponse:invite] " + buddyName + " convidou para a sala " + roomName);
 
-                    GameObject customPopup2 = PopupManager.instance.OpenPopup("PopupMessage");
-						customPopup2.GetComponent<PopupMessage>().Configure("QUER JOGAR?", buddyName + " convidou você para uma partida. Você aceita?", delegate
+                    GameObject popup = PopupManager.instance.OpenPopup("PopupMessage");
+						popup.GetComponent<PopupMessage>().Configure("QUER JOGAR?", buddyName + " convidou você para uma partida. Você aceita?", delegate
                     {
                         // Set before loading Room so the next userExitRoom event for this player
                         // does not send it to Menu.
@@ -310,8 +310,8 @@ namespace Evrivo
                     string message = obj.GetUtfString("message");
                     string code = obj.GetUtfString("code");
 
-					customPopup2 = PopupManager.instance.OpenPopup("PopupMessage");
-					customPopup2.GetComponent<PopupMessage>().Configure(success?"SUCESSO":"ERRO", message, delegate {
+					popup = PopupManager.instance.OpenPopup("PopupMessage");
+					popup.GetComponent<PopupMessage>().Configure(success?"SUCESSO":"ERRO", message, delegate {
 
 						PopupManager.instance.ClosePopup();
 					}, "OK");
@@ -323,8 +323,8 @@ namespace Evrivo
                     break;
                 case "full":
                     ServerManager.Instance.HideWaitingAnim();
-					customPopup2 = PopupManager.instance.OpenPopup("PopupMessage");
-					customPopup2.GetComponent<PopupMessage>().Configure("ERRO", "A sala já está cheia", delegate {
+					popup = PopupManager.instance.OpenPopup("PopupMessage");
+					popup.GetComponent<PopupMessage>().Configure("ERRO", "A sala já está cheia", delegate {
 
 						SceneManager.LoadScene("Menu");
 						PopupManager.instance.ClosePopup();
@@ -332,8 +332,8 @@ namespace Evrivo
                     break;
                 case "roomnull":
                     ServerManager.Instance.HideWaitingAnim();
-					customPopup2 = PopupManager.instance.OpenPopup("PopupMessage");
-					customPopup2.GetComponent<PopupMessage>().Configure("ERRO", "A sala não existe mais", delegate {
+					popup = PopupManager.instance.OpenPopup("PopupMessage");
+					popup.GetComponent<PopupMessage>().Configure("ERRO", "A sala não existe mais", delegate {
 
 						SceneManager.LoadScene("Menu");
 						PopupManager.instance.ClosePopup();
@@ -341,8 +341,8 @@ namespace Evrivo
                     break;
                 case "roomingame":
                     ServerManager.Instance.HideWaitingAnim();
-					customPopup2 = PopupManager.instance.OpenPopup("PopupMessage");
-					customPopup2.GetComponent<PopupMessage>().Configure("ERRO", "A sala já está em jogo", delegate {
+					popup = PopupManager.instance.OpenPopup("PopupMessage");
+					popup.GetComponent<PopupMessage>().Configure("ERRO", "A sala já está em jogo", delegate {
 						SceneManager.LoadScene("Menu");
 						PopupManager.instance.ClosePopup();
                     }, "OK");
@@ -426,8 +426,8 @@ namespace Evrivo
         {
             for (int i = 0; i < BuddyList.Count; i++)
             {
-                object teste = GetVar(BuddyList[i], "$idGlobal");
-                if (teste != null && (int)teste == idGlobal)
+                object buddyIdGlobal = GetVar(BuddyList[i], "$idGlobal");
+                if (buddyIdGlobal != null && (int)buddyIdGlobal == idGlobal)
                 {
                     return true;
                 }

@@ -18,27 +18,27 @@ namespace Evrivo
         private IEnumerator ShootRoutine()
         {
             // DOLookAt takes a world position, so the offset is added to the camera's position.
-            var dir = gameCamera.transform.position + gameCamera.transform.forward*15f + gameCamera.transform.up * 5f;
+            var target = gameCamera.transform.position + gameCamera.transform.forward*15f + gameCamera.transform.up * 5f;
 
             for (int i=0; i<arms.Count; i++)
             {
                 // Copied so each completion callback reads its own index rather than the loop
                 // variable.
-                int temp = i;
-                arms[i].root.DOLookAt(dir, 0.1f, AxisConstraint.None, gameCamera.transform.up).OnComplete(() =>
+                int armIndex = i;
+                arms[i].root.DOLookAt(target, 0.1f, AxisConstraint.None, gameCamera.transform.up).OnComplete(() =>
                 {
-                    arms[temp].animator.SetTrigger("Shot");
+                    arms[armIndex].animator.SetTrigger("Shot");
 
                     // Runs for 1.7 seconds, matching the delay before the arm is returned below.
-                    arms[temp].root.DOPunchScale(new Vector3(1f, 1f, 3f), 1.7f, 0, 0f).SetEase(Ease.InOutQuad);
+                    arms[armIndex].root.DOPunchScale(new Vector3(1f, 1f, 3f), 1.7f, 0, 0f).SetEase(Ease.InOutQuad);
 
                     StartCoroutine(DelayedAction.Call(1.7f, () =>
                     {
-                        arms[temp].root.DOLocalRotate(Vector3.zero, 0.1f).SetEase(Ease.InOutQuad);
-                        arms[temp].root.DOLocalMove(arms[temp].ORIGIN_POS, 0.1f, false).SetEase(Ease.InOutQuad).OnComplete(() =>
+                        arms[armIndex].root.DOLocalRotate(Vector3.zero, 0.1f).SetEase(Ease.InOutQuad);
+                        arms[armIndex].root.DOLocalMove(arms[armIndex].ORIGIN_POS, 0.1f, false).SetEase(Ease.InOutQuad).OnComplete(() =>
                         {
                             // The last arm fires last and so returns last: the arms hide once, after it.
-                            if (temp == arms.Count - 1)
+                            if (armIndex == arms.Count - 1)
                                 HideArms();
                         });
                     }));
