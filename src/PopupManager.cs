@@ -28,8 +28,7 @@ public class PopupManager : MonoBehaviour
 		{
 			if (_instance == null)
 			{
-				var newPopupManager = new GameObject("PopupManager");
-				_instance = newPopupManager.AddComponent<PopupManager>();
+				_instance = new GameObject("PopupManager").AddComponent<PopupManager>();
 			}
 
 			return _instance;

@@ -14,8 +14,7 @@ public class ScreenSettings : MonoBehaviour
     public void Start() {
         // The resend email button appears only for guest accounts.
         emailButton.gameObject.SetActive(Globals.playerIsGuest);
-        string nick = Globals.playerNickname;
-        nickText.text = "VOCÊ ESTÁ CONECTADO COMO <color=orange>" + nick + "</color>";
+        nickText.text = "VOCÊ ESTÁ CONECTADO COMO <color=orange>" + Globals.playerNickname + "</color>";
     }
 
     public void OnClickBack() {
@@ -59,8 +58,7 @@ public class ScreenSettings : MonoBehaviour
         AudioManager.PlayClick();
         ServerManager.Instance.ResendSignupEmail((response) => {
             // The response is read as a JSON boolean; anything else, or no answer, is an error.
-            var desserializedJson = bool.TryParse(response, out bool resent) && resent;
-            if(desserializedJson) {
+            if(bool.TryParse(response, out bool resent) && resent) {
                 GameObject popup = PopupManager.instance.OpenPopup("PopupMessage");
                 popup.GetComponent<PopupMessage>().Configure("EMAIL", "O e-mail foi reenviado.", () => {
                     PopupManager.instance.ClosePopup();

@@ -7,8 +7,7 @@ public class ScreenshotManager
 {
     public static void TakeScreenshot(string roomName, string screenshotNameWithoutExtension)
     {
-        string directory = string.Empty;
-        directory = Application.persistentDataPath;
+        string directory = Application.persistentDataPath;
 
         // The directory is created ahead of time because the capture call writes into this folder
         // and does not create it.
@@ -24,8 +23,7 @@ public class ScreenshotManager
 
     public static void GetScreenshots(string roomName, System.Action<List<Sprite>> callback)
     {
-        string directory = string.Empty;
-        directory = Application.persistentDataPath;
+        string directory = Application.persistentDataPath;
 
         string pathRoom = Path.Combine(directory, "Screenshots/" + roomName);
         // A static class cannot run coroutines, so it borrows the persistent ServerManager to run

@@ -381,8 +381,7 @@ public class ServerManager : MonoBehaviour
 
     public void ResendSignupEmail(Action<string> callback)
     {
-        string email = Globals.playerEmail;
-        string dataToSend = JsonConvert.SerializeObject(email);
+        string dataToSend = JsonConvert.SerializeObject(Globals.playerEmail);
 
         StartCoroutine(CallWebAPI("ResendSignupEmail", dataToSend, callback));
     }

@@ -217,17 +217,15 @@ namespace Evrivo
 
                     break;
                 case "is":
-                    ISFSObject sentData = obj;
                     // The indexer replaces any earlier entry for the same id instead of throwing.
-                    invitesSent[sentData.GetInt("i")] = sentData;
+                    invitesSent[obj.GetInt("i")] = obj;
                     OnBuddyListUpdate();
                     break;
                 case "ir":
-                    ISFSObject receivedData = obj;
-                    string inviterName = receivedData.GetUtfString("n");
-                    int inviterIdGlobal = receivedData.GetInt("i");
+                    string inviterName = obj.GetUtfString("n");
+                    int inviterIdGlobal = obj.GetInt("i");
 
-                    invitesReceived[inviterIdGlobal] = receivedData;
+                    invitesReceived[inviterIdGlobal] = obj;
                     OnBuddyListUpdate();
 
                     // Friend request popups are not opened during a match, but the invite is still
@@ -250,8 +248,7 @@ namespace Evrivo
 
                     break;
                 case "f_remove":
-                    ISFSObject remoteData = obj;
-                    int remoteId = remoteData.GetInt("i");
+                    int remoteId = obj.GetInt("i");
 
                     invitesSent.Remove(remoteId);
                     invitesReceived.Remove(remoteId);
