@@ -60,12 +60,12 @@ public class PopupManager : MonoBehaviour
             canvasPopup = Instantiate(Resources.Load(NAME_CANVAS_POPUP)) as GameObject;
 
             // Fades the backdrop in to about 70% alpha.
-            canvasPopup.GetComponentInChildren<UnityEngine.UI.Image>().DOFade(0.7059f, 0.5f);
+            canvasPopup.GetComponentInChildren<UnityEngine.UI.Image>().DOFade(0.7059f, TIME_POPUP_IN);
         }
         else if (popupStack.Count == 0)
         {
             // The last popup's close is still fading the backdrop out: it fades in again.
-            canvasPopup.GetComponentInChildren<UnityEngine.UI.Image>().DOFade(0.7059f, 0.5f);
+            canvasPopup.GetComponentInChildren<UnityEngine.UI.Image>().DOFade(0.7059f, TIME_POPUP_IN);
         }
 
         if (popupStack.Count > 0) {
@@ -75,7 +75,7 @@ public class PopupManager : MonoBehaviour
         
 		GameObject popup = Instantiate(Resources.Load(popupName, typeof(GameObject)), canvasPopup.transform) as GameObject;
         popup.transform.localScale = Vector3.zero;
-        popup.transform.DOScale(1f, 0.5f).SetEase(Ease.OutElastic, 0.1f, TIME_POPUP_OUT);
+        popup.transform.DOScale(1f, TIME_POPUP_IN).SetEase(Ease.OutElastic, 0.1f, TIME_POPUP_OUT);
 
         popupStack.Push(popup);
 

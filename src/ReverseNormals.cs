@@ -10,7 +10,7 @@ public class ReverseNormals : MonoBehaviour {
 
     [ContextMenu ("Invert")]
     public void Invert () {
-        SkinnedMeshRenderer skinnedMeshRenderer = GetComponent (typeof (SkinnedMeshRenderer)) as SkinnedMeshRenderer;
+        SkinnedMeshRenderer skinnedMeshRenderer = GetComponent<SkinnedMeshRenderer> ();
         if (skinnedMeshRenderer != null) {
             Mesh mesh = skinnedMeshRenderer.sharedMesh;
             Vector3 [] normals = mesh.normals;

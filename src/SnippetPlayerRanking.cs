@@ -39,7 +39,7 @@ public class SnippetPlayerRanking : MonoBehaviour
             ServerManager.Instance.GetPictureFromUrl(foto, (pic) =>
             {
                 if (imageAvatar)
-                    imageAvatar.sprite = pic; ;
+                    imageAvatar.sprite = pic;
             });
         }
     }

@@ -60,10 +60,10 @@ namespace Evrivo {
             SetToggle(SmartFoxVideoChat.WC_VIDEO_ENABLED, handleArToggle);
 
             // Volumes are stored as 1 or 0; no saved key counts as on.
-            musicIsOn = (PlayerPrefs.GetFloat("volumeBGM") == 1 || !PlayerPrefs.HasKey("volumeBGM")) ? true : false;
+            musicIsOn = PlayerPrefs.GetFloat("volumeBGM") == 1 || !PlayerPrefs.HasKey("volumeBGM");
             SetToggle(musicIsOn, handleMusicToggle);
 
-            sfxIsOn = (PlayerPrefs.GetFloat("volumeSFX") == 1 || !PlayerPrefs.HasKey("volumeSFX")) ? true : false;
+            sfxIsOn = PlayerPrefs.GetFloat("volumeSFX") == 1 || !PlayerPrefs.HasKey("volumeSFX");
             SetToggle(sfxIsOn, handleSfxToggle);
 
             // Maps quality 40/60/80 to slider steps 0/1/2; any other value leaves the slider
