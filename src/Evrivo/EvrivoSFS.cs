@@ -23,7 +23,7 @@ namespace Evrivo
         public Dictionary<int, ISFSObject> invitesSent = new Dictionary<int, ISFSObject>();
         public Dictionary<int, ISFSObject> invitesReceived = new Dictionary<int, ISFSObject>();
 
-        bool isInGameTemp;
+        bool isInGameSent;
 
         /// <summary>
         /// Returns an empty list when no room has been joined instead of throwing.
@@ -164,7 +164,7 @@ namespace Evrivo
                 case "buddyListInit":
                     OnBuddyListUpdate();
                     // Sends again the inGame value cached before the buddy list was ready.
-                    sfs.Send(new SetBuddyVariablesRequest(new List<BuddyVariable>() {new SFSBuddyVariable("inGame", isInGameTemp) }));
+                    sfs.Send(new SetBuddyVariablesRequest(new List<BuddyVariable>() {new SFSBuddyVariable("inGame", isInGameSent) }));
                     break;
                 case "buddyAdd":
                 case "buddyRemove":
@@ -359,7 +359,7 @@ namespace Evrivo
         public void SetInGameRequest(bool isInGame)
         {
             // Skips repeat sends; the cached value changes only when a request is actually sent.
-            if (isInGameTemp == isInGame)
+            if (isInGameSent == isInGame)
                 return;
 
             // Leaves the cached value unchanged when offline, so a later call with the same value
@@ -369,7 +369,7 @@ namespace Evrivo
                 return;
             }
 
-            isInGameTemp = isInGame;
+            isInGameSent = isInGame;
             sfs.Send(new SetBuddyVariablesRequest(new List<BuddyVariable>() { new SFSBuddyVariable("inGame", isInGame) }));
         }
 
